@@ -41,7 +41,7 @@ namespace ObjectList
 			// An out-of-range index gives an empty string; a negative index is not checked and
 			// fails on the list access.
 			if (_parameter < m_parameterList.Count)
-				return (string)(multiLanguage._Text)m_parameterList[_parameter];
+				return (string)(AlneZo.multiLanguage._Text)m_parameterList[_parameter];
 			return "";
 		}
 

@@ -1,6 +1,6 @@
 using System;
 using AlneZo.DataClasses;
-using AlneZo.Reports;
+using Reports;
 
 namespace AlneZo.Printing
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using AlneZo.DataClasses;
-using IntelHexComm.Structures.Kdf;
+using static IntelHexComm.Structures.Kdf;
 using AlneZo.TextImport;
 using AlneZo.Support;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using AlneZo.DataClasses;
 using AlneZo.KdfInterpreter;
 using AlneZo.TextImport;
-using IntelHexComm.Structures.Kdf;
+using static IntelHexComm.Structures.Kdf;
 using Sylelia;
 
 namespace AlneZo.Protocol

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using AlneZo.DataClasses;
-using IntelHexComm.Structures.Kdf;
+using static IntelHexComm.Structures.Kdf;
 using AlneZo.Support;
 
 namespace AlneZo.Protocol

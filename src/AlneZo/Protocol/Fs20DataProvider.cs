@@ -1,5 +1,4 @@
-using IntelHexComm.Structures.Kdf;
-using IntelHexComm.Structures.Kdf.DatensatzStruktur;
+using static IntelHexComm.Structures.Kdf;
 using AlneZo.KdfInterpreter;
 using AlneZo.Support;
 using AlneZo.DataClasses;

@@ -1,7 +1,6 @@
-using IntelHexComm.Structures.Kdf;
+using static IntelHexComm.Structures.Kdf;
 using AlneZo.KdfInterpreter;
 using AlneZo.Support;
-using AlneZo.Protection;
 using AlneZo.DataClasses;
 
 namespace AlneZo.Protocol

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 
-using IntelHexComm.Structures.Kdf;
+using static IntelHexComm.Structures.Kdf;
 using AlneZo.KdfInterpreter;
 using AlneZo.Support;
-using AlneZo.Protection;
 using AlneZo.DataClasses;
 
 namespace AlneZo.Protocol

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IntelHexComm.Structures.Kdf;
+using static IntelHexComm.Structures.Kdf;
 using AlneZo.KdfInterpreter;
 using AlneZo.DataClasses;
 using AlneZo.Support;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using AlneZo.DataClasses;
-using AlneZo.Dialogs;
 
 namespace AlneZo.Support
 {

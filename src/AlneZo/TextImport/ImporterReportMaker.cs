@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using AlneZo.Printing;
-using AlneZo.Reports;
+using Reports;
 using AlneZo.DataClasses;
 
 namespace AlneZo.TextImport

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using AlneZo.DataClasses;
-using AlneZo.Reports;
+using Reports;
 using Sylelia;
 
 

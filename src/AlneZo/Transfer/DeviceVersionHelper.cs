@@ -78,7 +78,7 @@ namespace AlneZo.Transfer
 
             if (helper.StartupCommunication())
             {
-                uint size = (uint)(Sylelia.Utils.size_of<IntelHexComm.Structures.T_Version>.Size);
+                uint size = (uint)(Sylelia.Utils.size_of<DeviceVersionHelper.T_Version>.Size);
                 byte[] rxDataBuffer;
                 int numBytesRead;
 
@@ -87,7 +87,7 @@ namespace AlneZo.Transfer
                     // A short read leaves the strings as they were and returns false.
                     if (numBytesRead >= size)
                     {
-                        IntelHexComm.Structures.T_Version version = Sylelia.Utils.buffer_to_struct<IntelHexComm.Structures.T_Version>(rxDataBuffer);
+                        DeviceVersionHelper.T_Version version = Sylelia.Utils.buffer_to_struct<DeviceVersionHelper.T_Version>(rxDataBuffer);
                         m_deviceVersionString = String.Format("V{0}.{1}.{2}.{3}",
                                     version.nummer[0],
                                     version.nummer[1],

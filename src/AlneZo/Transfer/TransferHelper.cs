@@ -347,7 +347,7 @@ namespace AlneZo.Transfer
                     // Only the upper 16 bits go into the base address. Write commands carry the
                     // lower 16 bits, so this must be resent whenever a chunk crosses a 64 KB
                     // boundary.
-                    command = m_commandFactory.CreateBaseAddressCommand(DeviceCode.STD, cmdAdr.hi_word());
+                    command = m_commandFactory.CreateBaseAddressCommand(DeviceCode.STD, Utils.hi_word(cmdAdr));
 
                     if (!m_ihexCommandLayer.SendCommandReceiveAck(command))
                         return false;
@@ -375,7 +375,7 @@ namespace AlneZo.Transfer
                 Buffer.BlockCopy(_data, processedData, data, 0, dataLen);
 
                 // create write command for the current data set:
-                var sendadr = (ushort) (_address.lo_word() + processedData);
+                var sendadr = (ushort) (Utils.lo_word(_address) + processedData);
                 // The low word is cast to ushort, so sendadr wraps within the current 64 KB
                 // window. This matches the base address sent above.
                 OnTransferProgress(progress, string.Format(MainWindow._Text("Schreibe Adresse: 0x{0:X4}, Sendefehler: {1}"), sendadr, errors));
@@ -398,7 +398,7 @@ namespace AlneZo.Transfer
                         }
                         // send base address command:
                         var cmdAdr = (uint) (_address + processedData);
-                        command = m_commandFactory.CreateBaseAddressCommand(DeviceCode.STD, cmdAdr.hi_word());
+                        command = m_commandFactory.CreateBaseAddressCommand(DeviceCode.STD, Utils.hi_word(cmdAdr));
 
                         if (!m_ihexCommandLayer.SendCommandReceiveAck(command))
                         {

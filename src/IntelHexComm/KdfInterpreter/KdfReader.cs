@@ -7,7 +7,7 @@ namespace IntelHexComm.KdfInterpreter
     using System.Linq;
     using System.Xml.Serialization;
 
-    using IntelHexComm.Structures.Kdf;
+    using static IntelHexComm.Structures.Kdf;
 
     // helper
     using AlneZo.DataClasses;

@@ -5,7 +5,7 @@ using System.Text;
 using Sylelia;
 using AlneZo.DataClasses;
 using AlneZo.KdfInterpreter;
-using IntelHexComm.Structures.Kdf;
+using static IntelHexComm.Structures.Kdf;
 using AlneZo.Protocol;
 
 namespace IntelHexComm.KdfInterpreter
@@ -1235,7 +1235,7 @@ namespace IntelHexComm.KdfInterpreter
             conv.Ident = identToByte('Y');
             conv.Nummer = (ushort)_num;
             conv.Unicode = (ushort)_conv.OriginalCharacter;
-            conv.AsciiCode = (ushort)_conv.ConvertedCharacterByteValue;
+            conv.AsciiCode = (byte)_conv.ConvertedCharacterByteValue;
             conv.CheckSum = KdfHelper.CalcChecksum(conv);
 
             return conv;
