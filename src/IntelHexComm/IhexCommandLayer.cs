@@ -145,7 +145,7 @@ namespace IntelHexComm
         private void onFrameDecoded(int _job, byte[] _data)
         {
             IhexRecord record = new IhexRecord().FromBuffer(_data) as IhexRecord;
-            if (m_rxBuffer == null)
+            if (m_rxBuffer == null || m_answer != null)
                 return;
             if (record.Code == CommandCode.EOF)
             {
