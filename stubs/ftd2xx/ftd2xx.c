@@ -12,7 +12,8 @@
  *   Intel HEX file are stored under selector 5, and the next JUMP starts the application again.
  * Memory file GW_MEM (default /tmp/gateway.mem): u32 KDFLen, then pages of u32 address,
  * u8 selector, 256 bytes; unwritten memory reads 0xFF. Customer data area of the pointer list:
- * GW_KDADR (0x100000), GW_KDSEL (0), GW_KDKB (64, size in KB).
+ * GW_KDADR (0x100000), GW_KDSEL (0), GW_KDKB (64, size in KB); its KDFLen is how far the writes
+ * into the area reached, taken at the EOF that ends them.
  */
 #include <stdint.h>
 #include <stdio.h>
