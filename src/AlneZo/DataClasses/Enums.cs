@@ -1,3 +1,5 @@
+using IntelHexComm.Structures;
+
 namespace AlneZo.DataClasses
 {
     /// <summary>
@@ -108,27 +110,31 @@ namespace AlneZo.DataClasses
     }
 
     /// <summary>
-    /// The event groups a rule or text applies to. Alle_Ereignisse matches every event; the
-    /// others count from 0 in this order.
+    /// The event groups a rule or text applies to. Alle_Ereignisse matches every event; each
+    /// other value is the number of the gateway's code (Codes) for that group, as the code texts
+    /// ('X') are matched by (byte)EventCode and the providers' code tables name these codes.
     /// </summary>
     public enum EventCodes : byte
     {
         Alle_Ereignisse = 0xFF,
-        Alarme = 0,
-        Störungen,
-        Abschaltungen,
-        TechnischeMeldungen,
-        Voralarme,
-        Aktivierungen,
-        Informationen,
-        GasAlarme,
-        TestModi,
-        TestAktivierungen,
-        ErstAlarmZmaZga,
-        AufzeichnungsKontrolle,
-        InspektionsAlarme,
-        Revisionen,
-        Hinweise
+        Alarme = (byte)Codes.feuer,
+        Störungen = (byte)Codes.stoe,
+        Abschaltungen = (byte)Codes.absch,
+        TechnischeMeldungen = (byte)Codes.tech_al,
+        Voralarme = (byte)Codes.alarm,
+        Aktivierungen = (byte)Codes.ausgeloest,
+        Informationen = (byte)Codes.information,
+        GasAlarme = (byte)Codes.gas,
+        TestModi = (byte)Codes.pruefbetrieb,
+        TestAktivierungen = (byte)Codes.ausgel_test,
+        ErstAlarmZmaZga = (byte)Codes.g2m_abh,
+        // The files show no code of its own (its providers list it where others list Alarme),
+        // so it keeps its place in this list as its plain value.
+        AufzeichnungsKontrolle = 11,
+        InspektionsAlarme = (byte)Codes.feuer_rev,
+        Revisionen = (byte)Codes.revision,
+        // Only NSC offers it, with a table built from its event codes; named after Codes.hinw.
+        Hinweise = (byte)Codes.hinw
     }
 
     public enum RuleTypes
