@@ -54,6 +54,7 @@ namespace AlneZo
             Width = 900;
             Height = 600;
             initCore();
+            initImport();
             NewConfiguration(CreateProviders()[0], KdfTextLanguage.French);
         }
 
