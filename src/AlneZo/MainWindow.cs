@@ -55,6 +55,7 @@ namespace AlneZo
             Height = 600;
             initCore();
             initImport();
+            initDevice();
             NewConfiguration(CreateProviders()[0], KdfTextLanguage.French);
         }
 

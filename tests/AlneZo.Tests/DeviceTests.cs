@@ -2,9 +2,12 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using AlneZo.Transfer;
+using System.Windows.Forms;
+using AlneZo.Protocol;
+using IntelHexComm.KdfInterpreter;
 using IntelHexComm;
 using USBCS;
 using Xunit;
@@ -23,6 +26,9 @@ namespace AlneZo.Tests
             public object Invoke(Delegate _method, object[] _args) { return _method.DynamicInvoke(_args); }
         }
 
+        [DllImport("libc")]
+        private static extern int setenv(string _name, string _value, int _overwrite);
+
         private static readonly Direct s_direct = new Direct();
         private readonly string m_memory = Path.GetTempFileName();
 
@@ -31,6 +37,7 @@ namespace AlneZo.Tests
             File.Delete(m_memory);
             Environment.SetEnvironmentVariable("GW_MEM", m_memory);
             Environment.SetEnvironmentVariable("GW_KDKB", null);
+            Environment.SetEnvironmentVariable("GW_DESC", null);
         }
 
         public void Dispose()
@@ -64,11 +71,12 @@ namespace AlneZo.Tests
             return ":" + BitConverter.ToString(record).Replace("-", "") + ((byte)-record.Sum(b => b)).ToString("X2");
         }
 
-        private static Stream firmware()
+        /// <summary>A firmware file of a few hundred lines, one of them the version block at 0x80028.</summary>
+        private static string firmware()
         {
             StringBuilder file = new StringBuilder();
             file.AppendLine(hexLine(0, 4, new byte[] { 0x00, 0x08 }));
-            for (int address = 0; address < 0x400; address += 16)
+            for (int address = 0; address < 0x1000; address += 16)
                 file.AppendLine(hexLine(address + 0x100, 0, Enumerable.Range(address, 16).Select(i => (byte)i).ToArray()));
             byte[] version = new byte[46];
             new byte[] { 2, 7, 0, 13 }.CopyTo(version, 0);
@@ -76,21 +84,81 @@ namespace AlneZo.Tests
             Encoding.ASCII.GetBytes("14.12.2026").CopyTo(version, 25);
             file.AppendLine(hexLine(0x28, 0, version));
             file.AppendLine(hexLine(0, 1, new byte[0]));
-            return new MemoryStream(Encoding.ASCII.GetBytes(file.ToString()));
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, file.ToString());
+            return path;
+        }
+
+        /// <summary>Lets the window work until its transfer has ended; returns its status bar.</summary>
+        private static string status(MainWindow _window)
+        {
+            for (int i = 0; i < 3000 && _window.TransferRunning; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return KdfTests.Status(_window);
         }
 
         [Fact]
-        public void SentCustomerDataIsReceivedAgain()
+        public void SentConfigurationIsReceivedAgain()
         {
-            byte[] data = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
-            using (FtdiUsbSerialClient client = open())
-                Assert.Null(run(new KdfSender(data, s_direct, client.GetStream())));
-
-            using (FtdiUsbSerialClient client = open())
+            byte[] kdf;
+            using (MainWindow window = new MainWindow())
             {
-                KdfReceiver receiver = new KdfReceiver(s_direct, client.GetStream());
-                Assert.Null(run(receiver));
-                Assert.Equal(data, receiver.KdfData);
+                window.Show();
+                window.NewConfiguration(new EsserDataProvider(), KdfTextLanguage.French);
+                kdf = window.WriteKdf();
+                Assert.True(window.SendCustomerData());
+                Assert.Contains("Kundendaten gesendet", status(window));
+            }
+            using (MainWindow window = new MainWindow())
+            {
+                window.Show();
+                Assert.True(window.ReceiveCustomerData());
+                Assert.Contains("Kundendaten empfangen", status(window));
+                Assert.Contains("Esser", window.Text);
+                Assert.Equal(kdf, window.WriteKdf());
+            }
+        }
+
+        [Fact]
+        public void FirmwareLoadReachesTheBootloaderAndTheVersionReadsBack()
+        {
+            string path = firmware();
+            using (MainWindow window = new MainWindow())
+            {
+                window.Show();
+                Assert.True(window.LoadFirmware(path));
+                Assert.Contains("Firmware geladen", status(window));
+                Assert.True(window.ReadDeviceVersion());
+                Assert.Contains("V2.7.0.13, Gateway, " + new DateTime(2026, 12, 14).ToShortDateString(), status(window));
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void CancelDuringFirmwareLoadEndsWithTheCancelReason()
+        {
+            string path = firmware();
+            using (MainWindow window = new MainWindow())
+            {
+                window.Show();
+                Assert.True(window.LoadFirmware(path));
+                window.CancelTransfer();
+                Assert.Contains("Fehler: Abbruch durch den Nutzer", status(window));
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void NoDeviceIsSaid()
+        {
+            setenv("GW_DESC", "", 1);   // the stand-in lists no device (.NET would remove the variable)
+            using (MainWindow window = new MainWindow())
+            {
+                Assert.False(window.ReceiveCustomerData());
+                Assert.Contains("Kein Gerät gefunden.", KdfTests.Status(window));
             }
         }
 
@@ -100,32 +168,6 @@ namespace AlneZo.Tests
             Environment.SetEnvironmentVariable("GW_KDKB", "1");
             using (FtdiUsbSerialClient client = open())
                 Assert.StartsWith("Kundendaten sind zu groß", run(new KdfSender(new byte[1025], s_direct, client.GetStream())));
-        }
-
-        [Fact]
-        public void FirmwareLoadReachesTheBootloaderAndTheVersionReadsBack()
-        {
-            using (FtdiUsbSerialClient client = open())
-            {
-                Assert.Null(run(new FirmwareSender(firmware(), s_direct, client.GetStream())));
-
-                DeviceVersionHelper version = new DeviceVersionHelper();
-                Assert.True(version.ReadDeviceVersion(client.GetStream()));
-                Assert.Equal("V2.7.0.13", version.DeviceVersionString);
-                Assert.Equal("Gateway", version.DeviceNameString);
-                Assert.Equal(new DateTime(2026, 12, 14).ToShortDateString(), version.DeviceVersionDate);
-            }
-        }
-
-        [Fact]
-        public void CancelDuringFirmwareLoadEndsWithTheCancelReason()
-        {
-            using (FtdiUsbSerialClient client = open())
-            {
-                FirmwareSender sender = new FirmwareSender(firmware(), s_direct, client.GetStream());
-                sender.TransferProgress += (s, e) => sender.CancelTransfer();
-                Assert.Equal("Abbruch durch den Nutzer", run(sender));
-            }
         }
     }
 }
