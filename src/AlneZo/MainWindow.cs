@@ -55,6 +55,8 @@ namespace AlneZo
             Height = 600;
             initCore();
             initImport();
+            initViews();
+            initPrint();
             NewConfiguration(CreateProviders()[0], KdfTextLanguage.French);
         }
 
@@ -194,7 +196,7 @@ namespace AlneZo
         }
 
         /// <summary>
-        /// Shows protocol and file in the title and the counts in the status bar.
+        /// Shows protocol and file in the title and the counts in the status bar, then fills the views.
         /// </summary>
         public void ShowConfiguration()
         {
@@ -202,6 +204,7 @@ namespace AlneZo
                 m_fileName == null ? _Text("Neue Konfiguration") : Path.GetFileName(m_fileName));
             m_statusLabel.Text = string.Format(_Text("{0} Pager, {1} Gruppen, {2} Regeln, {3} Ausnahmen, {4} Elementtexte"),
                 m_pagerList.Count, m_pagerGroupList.Count, m_ruleList.Count, m_exclusionList.Count, m_elementTextList.Count);
+            fillViews();
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
+using System.IO;
 using System.Linq;
 using AlneZo.DataClasses;
 using AlneZo.Printing;
@@ -19,32 +20,23 @@ namespace AlneZo.Tests
         }
 
         [Fact]
-        public void SmallConfigurationReportHasEverySectionOnTwoPages()
+        public void ReportOfAnOpenedFileHasEverySectionOnThreePages()
         {
-            var p1 = new Pager("P1") { PagerPhoneNumber = "0815" };
-            var group = new PagerGroup("G1");
-            group.Pagers.Add(p1);
-            var exclusion = new RuleExclusion("Ausnahme 1", new Rule("Regel 1")) { EventEnumCode = EventCodes.TechnischeMeldungen };
-            var cyneto = new CynetoConfig { CynetoAdress = 7 };
-            cyneto.CharacterConversions.Add(new CharacterConversion('Ä', 65));
-            var report = new ConfigurationReport("Test");
-            report.AddSection(new PagerReportMaker(), "Pager", new[] { p1 });
-            report.AddSection(new PagerGroupReportMaker(), "Pagergruppen", new[] { group });
-            report.AddSection(new ExclusionReportMaker(), "Ausnahmen", new[] { exclusion });
-            report.AddSection(new PortConfigReportMaker(), "BMZ", new[] { new BMZ_CYNETO_PortConfig() });
-            report.AddSection(new CynetoConfigReportMaker(), "CYNETO", new[] { cyneto });
-            report.AddSection(new CodeTextReportMaker(), "Codetexte", new[] { new SysText(EventCodes.Alarme, "Feuer") });
-            report.AddSection(new ElementTextReportMaker(), "Elementtexte", new[] { new ElementText(EventCodes.Alarme, DeviceType.DEV_MELD, 0, 12, 3, "Lager") });
-            report.AddSection(new CharacterConversionReportMaker(), "Zeichen", cyneto.CharacterConversions);
-            ReportDocument document = report.Build(A4, GraphicsUnit.Display);
-            Assert.Equal(2, document.Pages.Count);
-            Assert.All(document.Pages, p => Assert.Equal(new[] { "Test", "Seite  @page@ / @pages@" }, new[] { Texts(p).First(), Texts(p).Last() }));
-            List<string> texts = document.Pages.SelectMany(Texts).ToList();
-            foreach (string text in new[] { "Pager (1)", "P1", "0815", "Pagergruppen (1)", "G1", "P1 (0815)", "Ausnahmen (1)", "Ausnahme 1",
-                "Technische Meldungen", "DEV_ANYTYPE", "Regel 1", "BMZ (1)", "9600", "CYNETO (1)", "7", "0", "Codetexte (1)", "Feuer",
-                "Elementtexte (1)", "DEV_MELD", "12", "3", "Lager", "Zeichen (1)", "'Ä' (0x00C4)", "'A' (65 / 0x41)" })
+            using (MainWindow window = new MainWindow())
             {
-                Assert.Contains(text, texts);
+                string path = ViewTests.KdfFile();
+                Assert.True(window.OpenFile(path));
+                File.Delete(path);
+                ReportDocument document = window.MakeReport().Build(A4, GraphicsUnit.Display);
+                List<string> texts = document.Pages.SelectMany(Texts).ToList();
+                Assert.Equal(3, document.Pages.Count);
+                Assert.All(document.Pages, p => Assert.Equal(new[] { window.Text, "Seite  @page@ / @pages@" }, new[] { Texts(p).First(), Texts(p).Last() }));
+                foreach (string text in new[] { "Pager (2)", "Anna", "0815", "Pagergruppen (2)", "Technik", "Bernd (4711)", "Ausnahmen (1)", "Nachts",
+                    "Technische Meldungen", "DEV_MELD", "Brand", "BMZ-Schnittstelle (1)", "CYNETO-Schnittstelle (1)", "19200", "CYNETO-Einstellungen (1)", "7",
+                    "Codetexte (15)", "Feuer", "Elementtexte (1)", "12", "3", "Lager", "Zeichenumsetzung (0)", " Import  Komma-separierte Werte (*.csv) " })
+                {
+                    Assert.Contains(text, texts);
+                }
             }
         }
 

@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using AlneZo.DataClasses;
+using AlneZo.Protocol;
 using AlneZo.Support;
+using IntelHexComm.KdfInterpreter;
 using ObjectList;
 using Xunit;
 
@@ -15,14 +18,50 @@ namespace AlneZo.Tests
             return _view.Items.Cast<ListViewItem>().Select(i => i.Text + "|" + i.SubItems[1].Text).ToArray();
         }
 
-        [Fact]
-        public void DetailsViewShowsThePagerRows()
+        /// <summary>
+        /// A .kdf file written by KdfWriter: pagers Anna and Bernd, group Technik (Bernd) and the
+        /// empty group Leer, one rule with an exclusion, a code text and an element text.
+        /// </summary>
+        internal static string KdfFile()
         {
-            using (var view = new ObjectListView<KeyValuePair<string, string>>(new DetailsViewAdapter()))
+            Pager anna = new Pager("Anna") { PagerPhoneNumber = "0815" }, bernd = new Pager("Bernd") { PagerPhoneNumber = "4711" };
+            PagerGroup technik = new PagerGroup("Technik");
+            technik.Pagers.Add(bernd);
+            Rule rule = new Rule("Brand") { EventEnumCode = EventCodes.Alarme };
+            rule.TargetPagerList.Add(anna);
+            RuleExclusion exclusion = new RuleExclusion("Nachts", rule) { EventEnumCode = EventCodes.TechnischeMeldungen, DeviceType = DeviceType.DEV_MELD };
+            exclusion.TargetPagerGroupList.Add(technik);
+            byte[] kdf;
+            Assert.True(new KdfWriter(new List<Rule> { rule }, new List<RuleExclusion> { exclusion }, new List<PagerGroup> { technik, new PagerGroup("Leer") },
+                new List<Pager> { anna, bernd }, new List<SysText> { new SysText(EventCodes.Alarme, "Feuer") },
+                new List<ElementText> { new ElementText(EventCodes.Alarme, DeviceType.DEV_MELD, 0, 12, 3, "Lager") }, new CynetoConfig() { CynetoAdress = 7 },
+                new BMZ_CYNETO_PortConfig(), new BMZ_CYNETO_PortConfig() { Baudrate = 19200 }, new EsserDataProvider()).WriteKdf(out kdf));
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, kdf);
+            return path;
+        }
+
+        [Fact]
+        public void OpenedFileShowsListsAndTheDetailsOfTheSelectedPagerAndGroup()
+        {
+            using (MainWindow window = new MainWindow())
             {
-                new ObjectListObjectCollection<KeyValuePair<string, string>>(view, false)
-                    .Set(DataDisplayHelper.PagerToDetailsList(new Pager("Wache 1") { PagerPhoneNumber = "0815" }));
-                Assert.Equal(new[] { "Pagername:|Wache 1", "Pagernummer:|0815" }, Rows(view));
+                window.Show();
+                string path = KdfFile();
+                Assert.True(window.OpenFile(path));
+                File.Delete(path);
+                ListView pagers = (ListView)window.Controls.Find("pagers", true)[0], groups = (ListView)window.Controls.Find("pagerGroups", true)[0];
+                ListView details = (ListView)window.Controls.Find("details", true)[0];
+                Assert.Equal(new[] { "Anna|0815", "Bernd|4711" }, Rows(pagers));
+                Assert.Equal(new[] { "Technik|Bernd; ", "Leer|" }, Rows(groups));
+                Assert.Equal("Pagername: Bernd\nPagernummer: 4711\n", pagers.Items[1].ToolTipText);
+                pagers.Items[1].Selected = true;
+                Assert.Equal(new[] { "Pagername:|Bernd", "Pagernummer:|4711" }, Rows(details));
+                groups.Items[1].Selected = true;
+                Assert.Equal(new[] { "Gruppenname:|Leer", "Receiver:|" }, Rows(details));
+                window.NewConfiguration(new EsserDataProvider(), KdfTextLanguage.French);
+                Assert.Empty(pagers.Items);
+                Assert.Empty(details.Items);
             }
         }
 
@@ -45,18 +84,6 @@ namespace AlneZo.Tests
                 Assert.Equal(new[] { "k|v" }, Rows(view));
                 Assert.False(view.CheckBoxes);
                 Assert.Same(view.StateImageList, _stateImages ? images : null);
-            }
-        }
-
-        [Fact]
-        public void GroupWithoutPagersShowsAnEmptyReceiverText()
-        {
-            var group = new PagerGroup("Leer");
-            Assert.Equal("", DataDisplayHelper.PagerGroupToListViewItem(group).SubItems[1].Text);
-            using (var view = new ObjectListView<KeyValuePair<string, string>>(new DetailsViewAdapter()))
-            {
-                new ObjectListObjectCollection<KeyValuePair<string, string>>(view, false).Set(DataDisplayHelper.PagerGroupToDetailsList(group));
-                Assert.Equal(new[] { "Gruppenname:|Leer", "Receiver:|" }, Rows(view));
             }
         }
     }
