@@ -38,7 +38,7 @@ namespace AlneZo
             SplitContainer lists = new SplitContainer() { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             lists.Panel1.Controls.Add(m_pagerView);
             lists.Panel2.Controls.Add(m_pagerGroupView);
-            SplitContainer split = new SplitContainer() { Dock = DockStyle.Fill, SplitterDistance = 400 };
+            SplitContainer split = new SplitContainer() { Dock = DockStyle.Fill, Size = ClientSize, SplitterDistance = ClientSize.Width / 2 };
             split.Panel1.Controls.Add(lists);
             split.Panel2.Controls.Add(detailsPanel);
             Controls.Add(split);

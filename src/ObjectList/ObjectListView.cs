@@ -52,6 +52,11 @@ namespace ObjectList
                 {
                     _item.SubItems.Add( adapter.GetText(i) );
                 }
+                // A negative width sizes the column to its texts, so it is set again with them.
+                if ( adapter.GetWidth(i) < 0 && i < Columns.Count )
+                {
+                    Columns[i].Width = adapter.GetWidth(i);
+                }
             }
             _item.ImageIndex = adapter.ImageIndex;
             if ( UseStateImage )
