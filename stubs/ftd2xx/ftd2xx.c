@@ -4,7 +4,8 @@
  * paths are here. It lists one device (GW_DESC, GW_SERIAL; GW_DESC set empty lists none), opens
  * it by description, and passes every byte written to the gateway, which decodes the Intel HEX
  * frames and queues its answers for FT_Read:
- *   ACK 06 0D, or NAK 15 code 0D (2 = frame too short, 3 = command refused, 4 = bad checksum);
+ *   ACK 06 0D, or NAK 15, the code as a hex pair, 0D (2 = frame too short, 3 = command refused,
+ *   4 = bad checksum), so that the program's decoder reads the code before the frame end;
  *   MEMSEL, BASEADR (also Intel HEX types 02/04), DATA and EOF write its memory; CLEARFLASH erases
  *   a 64 KB page; RECEIVE and GETPTRLIST answer data records (address = offset) then an EOF
  *   record; DELETEPTR sets the stored length to 0; a DATA under selector 1 (BOOT) followed by a
@@ -123,7 +124,7 @@ static void ack(void)
 static void nak(uint8_t _code)
 {
     put(0x15);
-    put(_code);
+    puthex(_code);
     put('\r');
 }
 
