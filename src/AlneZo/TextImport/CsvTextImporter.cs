@@ -63,6 +63,14 @@ namespace AlneZo.TextImport
 		}
 
 
+		/// <summary>
+		/// The character between the cells of a line.
+		/// </summary>
+		protected virtual char Separator
+		{
+			get { return ';'; }
+		}
+
 		bool m_successfullyLoad = false;
 		List<string[]> m_rows = new List<string[]>();
 		int m_columnCount = 0;
@@ -91,7 +99,7 @@ namespace AlneZo.TextImport
 				while (sr.EndOfStream == false)
 				{
 					string line = sr.ReadLine();
-					string[] cells = line.Split(';');
+					string[] cells = line.Split(Separator);
 					// Split always returns at least one cell, so every line, including an empty
 					// one, becomes a row.
 					if(cells.Length > 0)

@@ -1,20 +1,14 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using Reports;
 
 namespace AlneZo.TextImport
 {
     /// <summary>
     /// Winmag text export. Nothing in the files tells its format beyond the name, so this is its
-    /// plainest working form: a tab-separated table with the same "#Import…" headings as the CSV
-    /// import.
+    /// plainest working form: the CSV import's table with its "#Import…" headings, separated by
+    /// tabs.
     /// </summary>
-    public class WinmagTextImporter : ColumnScanningTextImporter
+    public class WinmagTextImporter : CsvTextImporter
     {
-        List<string[]> m_rows = new List<string[]>();
-
         public override string ImportFileDescriptionText
         {
             get { return (string)(multiLanguage._Text)"Winmag Textexport"; }
@@ -35,37 +29,9 @@ namespace AlneZo.TextImport
             }
         }
 
-        public override void ResetData()
+        protected override char Separator
         {
-            m_rows.Clear();
-        }
-
-        public override bool Load(string _filename)
-        {
-            try
-            {
-                m_rows.AddRange(File.ReadAllLines(_filename, System.Text.Encoding.Default).Select(l => l.Split('\t')));
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
-        public override int GetTotalCols()
-        {
-            return m_rows.Count == 0 ? 0 : m_rows.Max(r => r.Length);
-        }
-
-        public override int GetTotalRows()
-        {
-            return m_rows.Count;
-        }
-
-        public override string GetCellContent(int _row, int _col)
-        {
-            return _col < m_rows[_row].Length ? m_rows[_row][_col] : "";
+            get { return '\t'; }
         }
     }
 }
