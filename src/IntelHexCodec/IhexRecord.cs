@@ -48,8 +48,8 @@ namespace IntelHexCodec
         {
             byte[] buffer = new byte[4 + m_data.Length];
             buffer[0] = (byte)m_data.Length;
-            buffer[1] = (byte)(m_address >> 8);
-            buffer[2] = (byte)m_address;
+            buffer[1] = Sylelia.Utils.hi_byte(m_address);
+            buffer[2] = Sylelia.Utils.lo_byte(m_address);
             buffer[3] = (byte)m_code;
             Buffer.BlockCopy(m_data, 0, buffer, 4, m_data.Length);
             return buffer;
@@ -63,7 +63,7 @@ namespace IntelHexCodec
         {
             byte[] data = new byte[Math.Min(_data[0], _data.Length - 4)];
             Buffer.BlockCopy(_data, 4, data, 0, data.Length);
-            return new IhexRecord((ushort)(_data[1] | (_data[2] << 8)), (CommandCode)_data[3], data);
+            return new IhexRecord(Sylelia.Utils.make_word(_data[2], _data[1]), (CommandCode)_data[3], data);
         }
     }
 }
