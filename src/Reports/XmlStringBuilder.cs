@@ -45,9 +45,9 @@ namespace Reports
 
         public  object XmlReplace(object _obj)
         {
-            // Primitive values are returned unchanged; the calls shown pass strings, numbers and
-            // display objects, never null.
-            if (_obj.GetType().IsPrimitive)
+            // Primitive values other than char are returned unchanged; the calls shown pass
+            // strings, numbers and display objects, never null.
+            if (_obj.GetType().IsPrimitive && !(_obj is char))
             {
                 return _obj;
             }

@@ -33,10 +33,11 @@ namespace AlneZo.Tests
                 Assert.All(document.Pages, p => Assert.Equal(new[] { window.Text, "Seite  @page@ / @pages@" }, new[] { Texts(p).First(), Texts(p).Last() }));
                 foreach (string text in new[] { "Pager (2)", "Anna", "0815", "Pagergruppen (2)", "Technik", "Bernd (4711)", "Ausnahmen (1)", "Nachts",
                     "Technische Meldungen", "DEV_MELD", "Brand", "BMZ-Schnittstelle (1)", "CYNETO-Schnittstelle (1)", "19200", "CYNETO-Einstellungen (1)", "7",
-                    "Codetexte (15)", "Feuer", "Elementtexte (1)", "12", "3", "Lager", "Zeichenumsetzung (0)", " Import  Komma-separierte Werte (*.csv) " })
+                    "Codetexte (15)", "Feuer", "Elementtexte (1)", "12", "3", "Lager", "Zeichenumsetzung (1)", "'&' (0x0026)", " Import  Komma-separierte Werte (*.csv) " })
                 {
                     Assert.Contains(text, texts);
                 }
+                Assert.Equal(new[] { "12", "10" }, new[] { "Übertragungsversuche", "Priorität" }.Select(t => texts[texts.IndexOf(t) + 1]));
             }
         }
 

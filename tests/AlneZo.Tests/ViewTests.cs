@@ -29,12 +29,13 @@ namespace AlneZo.Tests
             technik.Pagers.Add(bernd);
             Rule rule = new Rule("Brand") { EventEnumCode = EventCodes.Alarme };
             rule.TargetPagerList.Add(anna);
-            RuleExclusion exclusion = new RuleExclusion("Nachts", rule) { EventEnumCode = EventCodes.TechnischeMeldungen, DeviceType = DeviceType.DEV_MELD };
+            RuleExclusion exclusion = new RuleExclusion("Nachts", rule) { EventEnumCode = EventCodes.TechnischeMeldungen, DeviceType = DeviceType.DEV_MELD,
+                AlarmTXCount = 12, Priority = 10 };
             exclusion.TargetPagerGroupList.Add(technik);
             byte[] kdf;
             Assert.True(new KdfWriter(new List<Rule> { rule }, new List<RuleExclusion> { exclusion }, new List<PagerGroup> { technik, new PagerGroup("Leer") },
                 new List<Pager> { anna, bernd }, new List<SysText> { new SysText(EventCodes.Alarme, "Feuer") },
-                new List<ElementText> { new ElementText(EventCodes.Alarme, DeviceType.DEV_MELD, 0, 12, 3, "Lager") }, new CynetoConfig() { CynetoAdress = 7 },
+                new List<ElementText> { new ElementText(EventCodes.Alarme, DeviceType.DEV_MELD, 0, 12, 3, "Lager") }, new CynetoConfig() { CynetoAdress = 7, CharacterConversions = { new CharacterConversion('&', (byte)'+') } },
                 new BMZ_CYNETO_PortConfig(), new BMZ_CYNETO_PortConfig() { Baudrate = 19200 }, new EsserDataProvider()).WriteKdf(out kdf));
             string path = Path.GetTempFileName();
             File.WriteAllBytes(path, kdf);

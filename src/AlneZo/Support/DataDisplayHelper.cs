@@ -87,8 +87,7 @@ namespace AlneZo.Support
         }
 
         /// <summary>
-        /// 0 means automatic; otherwise the value is written with at least two digits and only the
-        /// second character is kept, e.g. 7 -&gt; "07" -&gt; "7", 12 -&gt; "12" -&gt; "2".
+        /// 0 means automatic; otherwise the value itself, e.g. 7 -&gt; "7", 12 -&gt; "12".
         /// </summary>
         public static string CynetoSettingsToString(byte setting)
         {
@@ -98,7 +97,7 @@ namespace AlneZo.Support
             }
             else
             {
-                return setting.ToString("00").Substring(1, 1);
+                return setting.ToString();
             }
         }
 	}
