@@ -103,10 +103,14 @@ namespace AlneZo.Tests
         [Fact]
         public void SentConfigurationIsReceivedAgain()
         {
+            Environment.SetEnvironmentVariable("GW_KDKB", "32");   // an area under one flash page
             byte[] kdf;
             using (MainWindow window = new MainWindow())
             {
                 window.Show();
+                window.NewConfiguration(new NscDataProvider(), KdfTextLanguage.French);
+                Assert.True(window.SendCustomerData());
+                Assert.Contains("Kundendaten gesendet", status(window));
                 window.NewConfiguration(new EsserDataProvider(), KdfTextLanguage.French);
                 kdf = window.WriteKdf();
                 Assert.True(window.SendCustomerData());

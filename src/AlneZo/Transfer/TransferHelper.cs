@@ -263,10 +263,9 @@ namespace AlneZo.Transfer
             // the special flash clear command takes the page address in bits 23...16.
             // the address 0x110000 e.g. will delete only the page 0x11:
             _kdfAddress = _kdfAddress >> 16;
-            // The length is also shifted by 16, so it is rounded down to whole 64 KB pages. For
-            // example, a length of 0x18000 clears only one page, and any length under 0x10000
-            // clears none.
-            _kdfLength = _kdfLength >> 16;
+            // The length is rounded up to whole 64 KB pages, so a length of 0x18000 clears two
+            // pages.
+            _kdfLength = (_kdfLength + 0xFFFF) >> 16;
 
             // The loop tests with !=, so maxAddress must never be below the start. That holds
             // while the length is not negative.
