@@ -13,7 +13,7 @@ namespace AlneZo.Tests
 {
     public class ImportTests
     {
-        const string Csv = "Liste;Halle 3\n;\n#ImportGruppe;#ImportMelder;#ImportText\n100;1;Halle\n200;2;\n300;3;Lager\n";
+        const string Csv = "Liste;Halle 3\n;\n#ImportGruppe;#ImportMelder;#ImportText\n100;1;Halle\t\n200;2;\n300;3;Lager\n";
 
         /// <summary>
         /// Three elements, the second without text, in the format of _importer.

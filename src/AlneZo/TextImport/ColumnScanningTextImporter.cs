@@ -216,7 +216,7 @@ namespace AlneZo.TextImport
 				
 				string originalValue = GetCellContent(_row, m_columns[colIndex]);
 				string cell = originalValue;
-				cell.TrimEnd(new char[]{'\t', '\n', '\0'});
+				cell = cell.TrimEnd(new char[]{'\t', '\n', '\0'});
 				
 				switch(spalte)
 				{
