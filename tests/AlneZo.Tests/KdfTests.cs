@@ -79,6 +79,9 @@ namespace AlneZo.Tests
                 (BMZ_CYNETO_PortConfig)read[8], new Fs20DataProvider());
             Assert.True(reader.ReadKdf(kdf));
             Assert.Equal(44, reader.ProtocolNo);
+            Kdf.datafield triggers = Field(kdf, 'F');   // place 1 is the standard event text's
+            Assert.Equal(new[] { 2, 3, 4 }, Enumerable.Range(0, triggers.FieldNum)
+                .Select(i => (int)Utils.buffer_to_struct<Kdf.TKDTextTrigger>(kdf, (int)triggers.Adr + i * triggers.Len).Nummer));
             for (int i = 0; i < written.Length; i++)
                 Assert.Equal(Dump(written[i]), Dump(read[i]));
         }
@@ -158,6 +161,7 @@ namespace AlneZo.Tests
         [InlineData("['Ort: 'E'!'] [C]", "Ort: ABCDEF! Feu")]
         [InlineData("['Ort: 'P'!']x", "x")]
         [InlineData("a[X41]b", "aAb")]
+        [InlineData("x['Ort: 'E20]y", "xy")]
         public void TextRuleExpands(string _rule, string _expected)
         {
             TextRuleHelper helper = new TextRuleHelper() { TextRule = _rule };
@@ -165,6 +169,14 @@ namespace AlneZo.Tests
             helper.TextInfoStrings.codeText = "Feu";
             helper.TextInfoStrings.parentText = "";
             Assert.Equal(_expected, helper.GenerateTextFromRule(80));
+        }
+
+        [Theory]
+        [InlineData("12/0", "00012/00")]
+        [InlineData("0/5", "00000/05")]
+        public void ObjectTextGetsLeadingZeros(string _text, string _expected)
+        {
+            Assert.Equal(_expected, TextRuleHelper.GenerateObjectText(_text, true));
         }
     }
 }

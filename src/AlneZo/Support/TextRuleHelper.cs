@@ -342,16 +342,15 @@ namespace AlneZo.Support
 
             if (arrText.Length >= 1)
             {
-                // TrimStart('0') turns "000" into "", which fails TryParse, so an all-zero part is
-                // left as it was.
-                if (arrText.Length > 0 && int.TryParse(arrText[0].Trim().TrimStart('0'), out iWG))
+                // int.TryParse reads leading zeros itself, so "000" gives 0.
+                if (arrText.Length > 0 && int.TryParse(arrText[0].Trim(), out iWG))
                 {
                     if (_leadingZeros)
                         _objectText = String.Format("{0:00000}", iWG);
                     else
                         _objectText = String.Format("{0}", iWG);
 
-                    if (arrText.Length > 1 && int.TryParse(arrText[1].Trim().TrimStart('0'), out Melder))
+                    if (arrText.Length > 1 && int.TryParse(arrText[1].Trim(), out Melder))
                     {
                         if (_leadingZeros)
                             _objectText += String.Format("/{0:00}", Melder);
@@ -657,7 +656,7 @@ namespace AlneZo.Support
 
                         // An empty replacement also removes the pretext already written for this
                         // rule.
-                        if (iPretextStart >= 0 && iLength == 0)
+                        if (iPretextStart >= 0 && out_str.Length == 0)
                             _sb.Length = iPretextStart;
                         
                         while (iLength-- != 0 && _sb.Length < _maxOutLength && i2 < out_str.Length)

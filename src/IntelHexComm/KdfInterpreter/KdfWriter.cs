@@ -796,8 +796,8 @@ namespace IntelHexComm.KdfInterpreter
             // Create CYNETO Config
             CynetoConfigToKdf();
 
-            //Begin with one because of the standard event text at place 1
-            int textTriggerCount = 1;
+            //Begin with two because of the standard event text at place 1
+            int textTriggerCount = 2;
             // One counter runs across rules and exclusions, so trigger numbers are unique in the
             // shared F table. For example, a rule with two triggers gets 2 and 3, and a following
             // exclusion with one trigger gets 4. Relation numbers restart at 1 for each relation
