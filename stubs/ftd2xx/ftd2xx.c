@@ -7,8 +7,8 @@
  *   ACK 06 0D, or NAK 15, the code as a hex pair, 0D (2 = frame too short, 3 = command refused,
  *   4 = bad checksum), so that the program's decoder reads the code before the frame end;
  *   MEMSEL, BASEADR (also Intel HEX types 02/04), DATA and EOF write its memory, which is flash:
- *   a write only clears bits, and CLEARFLASH erases a 64 KB page; RECEIVE and GETPTRLIST answer data records (address = offset) then an EOF
- *   record; DELETEPTR sets the stored length to 0; a DATA under selector 1 (BOOT) followed by a
+ *   a write only clears bits, and CLEARFLASH erases a 64 KB page; RECEIVE and GETPTRLIST answer
+ *   data records (address = offset) then an EOF record; DELETEPTR sets the stored length to 0; a DATA under selector 1 (BOOT) followed by a
  *   JUMP without data puts it into its bootloader, where GETPTRLIST is refused, the lines of an
  *   Intel HEX file are stored under selector 5, and the next JUMP starts the application again.
  * Memory file GW_MEM (default /tmp/gateway.mem): u32 KDFLen, then pages of u32 address,
