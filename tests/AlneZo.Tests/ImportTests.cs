@@ -13,7 +13,7 @@ namespace AlneZo.Tests
 {
     public class ImportTests
     {
-        const string Csv = "Liste;Halle 3\n;\n#ImportGruppe;#ImportMelder;#ImportText\n100;1;Halle\t\n200;2;\n300;3;Lager\n";
+        const string Csv = "#ImportText;Halle 3\n;\n#ImportGruppe;#ImportMelder;#ImportText\n100;1;Halle\t\n200;2;\n300;3;Lager\n";
 
         /// <summary>
         /// Three elements, the second without text, in the format of _importer.
@@ -48,6 +48,7 @@ namespace AlneZo.Tests
             _window.ImportTexts(_importer, path, _options);
             while (_window.ImportRunning)
                 Application.DoEvents();
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();   // the importer has closed it
             File.Delete(path);
             return KdfTests.Status(_window);
         }

@@ -26,7 +26,7 @@ namespace AlneZo.TextImport
 
 		public List<ElementText> ImportTextElements(string _filename, ImportOptions _options)
 		{
-			FileStream fs = new FileStream(_filename, FileMode.Open,
+			using FileStream fs = new FileStream(_filename, FileMode.Open,
 				FileAccess.Read, FileShare.ReadWrite );
 
 			List<ElementText> bag = new List<ElementText>();

@@ -329,8 +329,10 @@ namespace AlneZo.TextImport
 
 		void ScanColumnHeadlines(int _row, int _maxCols)
 		{
-			// The count restarts for each candidate row, but positions already set in earlier rows
-			// are kept; only the first column found for each kind is used.
+			// The count and the positions restart for each candidate row; within a row only the
+			// first column found for each kind is used.
+			for(int i=0; i<m_columns.Length; i++)
+				m_columns[i] = -1;
 			m_columnsFound = 0;
 			for(int cellIndex = 0; cellIndex < _maxCols; cellIndex++)
 			{

@@ -278,7 +278,7 @@ namespace AlneZo.TextImport
 			bool eof = false;
 			m_aborted = false;
 			
-			FileStream fs = new FileStream(_filename, FileMode.Open,
+			using FileStream fs = new FileStream(_filename, FileMode.Open,
 				FileAccess.Read, FileShare.ReadWrite );
 
 			
