@@ -17,7 +17,7 @@ namespace IntelHexCodec
 			{
 				byte[] result = new byte[size];
 				System.Buffer.BlockCopy(_data, 0, result, 0, size);
-                callFrameEncoded(0, result);
+                callFrameEncoded(_job, result);
 			}
 		}
 	}

@@ -160,7 +160,7 @@ namespace IntelHexCodec
                 
                 outbuf = new byte[size];
                 Array.Copy(buffer, outbuf, size);
-                callFrameEncoded(0, outbuf);
+                callFrameEncoded(_job, outbuf);
             }
         }
 

@@ -60,10 +60,13 @@ namespace IntelHexComm
         }
 
         /// <summary>
-        /// Close always runs after DoWork ends, whether it succeeded, failed or threw.
+        /// Close always runs after DoWork ends, whether it succeeded, failed or threw; an exception
+        /// thrown by DoWork is reported as the failure.
         /// </summary>
         private void m_worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                this.FireTransferFailed(e.Error.Message);
             this.Close();
         }
         private void m_worker_DoWork(object sender, DoWorkEventArgs e)

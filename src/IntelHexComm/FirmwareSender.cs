@@ -164,19 +164,21 @@ namespace IntelHexComm
                 // send every single firmware file line:
                 int bytesTransfered = 0;
 
-                // Each line is sent as read, without parsing. A blank or short line would make
-                // Substring and the byte count below throw or go wrong.
+                // Each line is sent as read, without parsing. A blank line holds no record and is
+                // not sent; a line too short for a record is sent, and the device refuses it.
                 while (reader.Peek() >= 0)
                 {
                     string line = reader.ReadLine();
                     if (line == null)
                         break;
+                    if (line.Trim().Length == 0)
+                        continue;
 
                     // update progress:
                     int progress = (int) (reader.BaseStream.Position*100/reader.BaseStream.Length);
                     // In an Intel hex record, chars 3..6 are the 16-bit load address, e.g.
                     // ":10C00000..." shows "0xC000".
-                    FireTransferProgress(progress, string.Format(MainWindow._Text("Schreibe Adresse: ") + "0x{0}", line.Substring(3, 4)));
+                    FireTransferProgress(progress, string.Format(MainWindow._Text("Schreibe Adresse: ") + "0x{0}", line.PadRight(7).Substring(3, 4)));
 
                     // A record has 11 fixed chars (':' plus count, address, type and checksum);
                     // the rest is data at two hex chars per byte. For example, a 43-char line

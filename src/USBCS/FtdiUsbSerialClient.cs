@@ -95,6 +95,10 @@ namespace USBCS
                 if (!isOpen && m_description.Length > 0)
                     isOpen = m_ftdi.OpenDescription(m_description);
 
+                // else attempt to connect by serial number:
+                if (!isOpen && m_serial.Length > 0)
+                    isOpen = m_ftdi.OpenSerial(m_serial);
+
                 // connection established?:
                 if (isOpen)
                 {

@@ -47,7 +47,7 @@ namespace AlneZo.Tests
 
         private static FtdiUsbSerialClient open()
         {
-            FtdiUsbSerialClient client = new FtdiUsbSerialClient(Assert.Single(new FtdiUsbSerialClient().DeviceInformation).Description);
+            FtdiUsbSerialClient client = new FtdiUsbSerialClient("", Assert.Single(new FtdiUsbSerialClient().DeviceInformation).Serial);
             Assert.True(client.Open(115200, FTDIWrapper.FT_BITS_8, FTDIWrapper.FT_STOP_BITS_1, FTDIWrapper.FT_PARITY_NONE));
             return client;
         }
@@ -71,7 +71,7 @@ namespace AlneZo.Tests
             return ":" + BitConverter.ToString(record).Replace("-", "") + ((byte)-record.Sum(b => b)).ToString("X2");
         }
 
-        /// <summary>A firmware file of a few hundred lines, one of them the version block at 0x80028.</summary>
+        /// <summary>A firmware file of a few hundred lines, one of them the version block at 0x80028, and a blank line.</summary>
         private static string firmware()
         {
             StringBuilder file = new StringBuilder();
@@ -83,6 +83,7 @@ namespace AlneZo.Tests
             Encoding.ASCII.GetBytes("Gateway").CopyTo(version, 4);
             Encoding.ASCII.GetBytes("14.12.2026").CopyTo(version, 25);
             file.AppendLine(hexLine(0x28, 0, version));
+            file.AppendLine();
             file.AppendLine(hexLine(0, 1, new byte[0]));
             string path = Path.GetTempFileName();
             File.WriteAllText(path, file.ToString());
@@ -137,6 +138,20 @@ namespace AlneZo.Tests
                 Assert.Contains("Firmware geladen", status(window));
                 Assert.True(window.ReadDeviceVersion());
                 Assert.Contains("V2.7.0.13, Gateway, " + new DateTime(2026, 12, 14).ToShortDateString(), status(window));
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void FirmwareLineTooShortForARecordFailsTheLoad()
+        {
+            string path = firmware();
+            File.WriteAllText(path, ":00\n" + File.ReadAllText(path));
+            using (MainWindow window = new MainWindow())
+            {
+                window.Show();
+                Assert.True(window.LoadFirmware(path));
+                Assert.Contains("Fehler: Fehler bei der Datenübertragung!", status(window));
             }
             File.Delete(path);
         }

@@ -709,9 +709,10 @@ namespace IntelHexComm.KdfInterpreter
             SortedDictionary<ushort, List<TKDPagerRelation>> rExclusionPageMap = new SortedDictionary<ushort, List<TKDPagerRelation>>();
             foreach (RuleExclusion exclusion in m_exclusionList)
             {
-                // Exclusions left out of the table are not in rExclusionMap, so the index returned
-                // here is -1.
+                // Exclusions left out of the table are not in rExclusionMap; they get no relations.
                 int exclusionIndex = findElementInKdf(exclusion, rExclusionMap);
+                if (exclusionIndex < 0)
+                    continue;
 
                 // Rule may not be mapped to any pager or group
                 foreach (Pager pager in exclusion.TargetPagerList)
@@ -963,6 +964,9 @@ namespace IntelHexComm.KdfInterpreter
             int ruleRelationNum = 1;
             foreach (T rule in _rulesList)
             {
+                // An exclusion left out of its table gets no triggers.
+                if (!_numMap.ContainsKey(rule))
+                    continue;
                 // An empty search string adds no trigger and no relation, and does not use up a
                 // number. TextTrigger1SearchString and TextTrigger2SearchString must not be null.
                 if (rule.TextTrigger1SearchString.Length > 0)
