@@ -142,8 +142,8 @@ namespace Sylelia
                     if (!lhs_move) return true;
                     object lhs_item = lhs_enum.Current;
                     object rhs_item = rhs_enum.Current;
-                    // lhs_item.GetType() throws when a left-hand element is null.
-                    if (!MembersAreEqual(lhs_item.GetType(), lhs_item, rhs_item)) { return false; }
+                    // A null element equals only a null element.
+                    if (lhs_item == null || rhs_item == null ? lhs_item != rhs_item : !MembersAreEqual(lhs_item.GetType(), lhs_item, rhs_item)) { return false; }
                 }
             }
             else
@@ -156,8 +156,8 @@ namespace Sylelia
                 {
                     object lhs_obj = fields[field_idx].GetValue(lhs);
                     object rhs_obj = fields[field_idx].GetValue(rhs);
-                    // A null field value on the left throws on GetType().
-                    if (!MembersAreEqual(lhs_obj.GetType(), lhs_obj, rhs_obj)) { return false; }
+                    // A null field value equals only a null field value.
+                    if (lhs_obj == null || rhs_obj == null ? lhs_obj != rhs_obj : !MembersAreEqual(lhs_obj.GetType(), lhs_obj, rhs_obj)) { return false; }
                 }
 
                 if (null != type.BaseType) { return MembersAreEqual(type.BaseType, lhs, rhs); }
@@ -238,10 +238,9 @@ namespace Sylelia
         public static bool binary_search<T>(IList<T> _list, T _item, out T _found)
             where T : IComparable<T>
         {
-            // The probe compares itself with _item, so a probe smaller than _item returns a
-            // negative value and the search moves left. This finds _item only in a list sorted in
-            // descending order.
-            return _binsearch<T>(_list, 0, _list.Count - 1, out _found, delegate(T _i) { return _i.CompareTo(_item); });
+            // _item compares itself with the probe, so a probe smaller than _item gives a positive
+            // value and the search moves right, as a list sorted in ascending order needs.
+            return _binsearch<T>(_list, 0, _list.Count - 1, out _found, delegate(T _i) { return _item.CompareTo(_i); });
         }
 
         private static bool _binsearch<T>(IList<T> _list, int _start, int _end, out T _found, Utils.compare_predicate<T> _predicate)
@@ -341,8 +340,8 @@ namespace Sylelia
         public static bool binary_search<T>(T[] _list, T _item, out T _found)
             where T : IComparable<T>
         {
-            // Same sign convention as the IList form: a probe below _item steers left.
-            return _binsearch<T>(_list, 0, _list.Length - 1, out _found, delegate(T _i) { return _i.CompareTo(_item); });
+            // Same sign convention as the IList form: a probe below _item steers right.
+            return _binsearch<T>(_list, 0, _list.Length - 1, out _found, delegate(T _i) { return _item.CompareTo(_i); });
         }
 
         private static bool _binsearch<T>(T[] _list, int _start, int _end, out T _found, Utils.compare_predicate<T> _predicate)
@@ -444,8 +443,8 @@ namespace Sylelia
 
         public static void list_set<T>(IList _dst, ICollection<T> _src)
         {
-            // A typed collection that is not also an ICollection makes this cast throw.
-            list_set(_dst, (ICollection)_src);
+            // A copy, because a typed collection need not also be an ICollection.
+            list_set(_dst, (ICollection)new List<T>(_src));
         }
 
         public static void list_set<T>(IList<T> _dst, ICollection _src)
@@ -473,14 +472,12 @@ namespace Sylelia
                 {
                     continue;
                 }
-                // The index counts from the start of the source rather than from _offset, so a
-                // nonzero _offset leaves the first _offset slots at default and returns only items
-                // with index below _count.
-                if (count >= _count)
+                // The slot counts from _offset, so the items after _offset fill the array from 0.
+                if (count - _offset >= _count)
                 {
                     break;
                 }
-                snapshot[count] = item;
+                snapshot[count - _offset] = item;
             }
             return snapshot;
         }
@@ -507,15 +504,16 @@ namespace Sylelia
         public static T[] snapshot<T, CollectionType>(CollectionType _src, int _offset, int _count)
             where CollectionType : ICollection
         {
-            // _offset is ignored here, and items are always taken from the start of the source.
+            // The first _offset items are skipped: count stays negative until they have passed.
             T[] snapshot = new T[_count];
-            int count = 0;
+            int count = -_offset;
             foreach (T item in _src)
             {
                 if (count >= _count)
                 {
                     break;
                 }
+                if (count < 0) { count++; continue; }
                 snapshot[count++] = item;
             }
             return snapshot;
@@ -541,15 +539,16 @@ namespace Sylelia
         /// <returns></returns>
         public static object[] snapshot(ICollection _src, int _offset, int _count)
         {
-            // _offset is not applied; slots past the source's length stay null.
+            // The first _offset items are skipped; slots past the source's length stay null.
             object[] snapshot = new object[_count];
-            int count = 0;
+            int count = -_offset;
             foreach (object item in _src)
             {
                 if (count >= _count)
                 {
                     break;
                 }
+                if (count < 0) { count++; continue; }
                 snapshot[count++] = item;
             }
             return snapshot;
@@ -577,9 +576,8 @@ namespace Sylelia
                 {
                     continue;
                 }
-                // As with the ICollection form, _count bounds the absolute index, so this returns
-                // at most _count - _offset items.
-                if (count >= _count)
+                // As with the ICollection form, this returns at most _count items after _offset.
+                if (count - _offset >= _count)
                 {
                     break;
                 }
@@ -1129,10 +1127,9 @@ namespace Sylelia
             /// <returns></returns>
             public int GetHashCode(T obj)
             {
-                // This uses the object's own hash, which may be overridden to match value-equal
-                // objects. Reference-equal keys still land together, because one object always has
-                // one hash. A null obj throws.
-                int result = obj.GetHashCode();
+                // The identity hash, like Equals, ignores overrides, so a key whose own hash
+                // changes with its state is still found.
+                int result = System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
                 return result;
             }
         } // class ReferenceEqualityComparer<T>
