@@ -44,7 +44,8 @@ namespace Reports
             }
 
             RectangleF area = new RectangleF(x, y, Width, OwnerRow.Height);
-            g.FillRectangle(new SolidBrush(backColor), area);
+            using SolidBrush brush = new SolidBrush(backColor);
+            g.FillRectangle(brush, area);
 
             if (Text != "")
             {
@@ -64,7 +65,7 @@ namespace Reports
 
                 // Text is kept on one line, centred vertically and cut with an ellipsis, because
                 // rows have a fixed height.
-                StringFormat format = new StringFormat(StringFormatFlags.NoWrap);
+                using StringFormat format = new StringFormat(StringFormatFlags.NoWrap);
                 format.LineAlignment = StringAlignment.Center;
                 format.Trimming = StringTrimming.EllipsisCharacter;
                 if (this.HAlign == HAlign.right)

@@ -176,9 +176,9 @@ namespace Reports
                     }
 
                     // A single word wider than the page is still put on its own row and is cut
-                    // with an ellipsis when drawn.
+                    // with an ellipsis when drawn; an empty rest is not written before it.
                     SizeF size = g.MeasureString(rest + part, f);
-                    if (size.Width > PageArea.Width)
+                    if (size.Width > PageArea.Width && rest.Length > 0)
                     {
                         AddTextRow(rest, m_lineHeight * scale, f, link);
                         rest = part;
@@ -309,7 +309,8 @@ namespace Reports
                             }
                             else
                             {
-                                size = g.MeasureString(cn.InnerText, new Font(f, FontStyle.Bold));
+                                using Font bold = new Font(f, FontStyle.Bold);
+                                size = g.MeasureString(cn.InnerText, bold);
                             }
                             // Breite übertragen falls gößer als bisher gesetzt
                             colWidths[i] = Math.Max(colWidths[i], size.Width + m_lineHeight);
@@ -449,7 +450,7 @@ namespace Reports
             }
             // The page area height becomes the used height, which for unpaged output is the total
             // length of the content.
-            buildPage.Area.Height = buildY;
+            buildPage.Area.Height = buildY - PageArea.Top;
         }
 
         private void Update(bool onlyShortText)

@@ -70,7 +70,7 @@ namespace Reports
                 topBorder = Math.Max(topBorder, lastRow.TopBorder);
                 if (topBorder > 0)
                 {
-                    Pen pen = new Pen(Brushes.Black, topBorder);
+                    using Pen pen = new Pen(Brushes.Black, topBorder);
                     g.DrawLine(pen, x, y, x + Area.Width, y);
                 }
                 y += lastRow.Height;
@@ -81,7 +81,7 @@ namespace Reports
             // Letzte untere Linie zeichnen
             if (lastRow != null && topBorder > 0)
             {
-                Pen pen = new Pen(Brushes.Black, topBorder);
+                using Pen pen = new Pen(Brushes.Black, topBorder);
                 g.DrawLine(pen, x, y, x + Area.Width, y);
             }
         }

@@ -39,7 +39,7 @@ namespace Reports
                 leftBorder = Math.Max(leftBorder, lastCol.LeftBorder);
                 if (leftBorder > 0)
                 {
-                    Pen pen = new Pen(Brushes.Black, leftBorder);
+                    using Pen pen = new Pen(Brushes.Black, leftBorder);
                     g.DrawLine(pen, x, y, x, y + Height);
                 }
                 x += lastCol.Width;
@@ -51,7 +51,7 @@ namespace Reports
             // Letzter rechter Rahmen
             if (lastCol != null && leftBorder > 0)
             {
-                Pen pen = new Pen(Brushes.Black, leftBorder);
+                using Pen pen = new Pen(Brushes.Black, leftBorder);
                 g.DrawLine(pen, x, y, x, y + Height);
             }
         }
