@@ -43,7 +43,7 @@ namespace IntelHexCodec
 
         public byte get()
         {
-            byte value = (byte)0;
+            byte value = 0;
 
             if (state < 2 && byteStr != null)
             {

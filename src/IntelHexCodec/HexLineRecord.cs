@@ -41,9 +41,7 @@ namespace IntelHexCodec
 			// Strips NUL padding left by fixed-size receive buffers. This returns a new record and
 			// leaves the current one unchanged.
 			line = line.TrimEnd(new char[]{'\0'});
-			HexLineRecord record = new HexLineRecord(line);
-			
-			return record;
+			return new HexLineRecord(line);
 		}
 	}
 }

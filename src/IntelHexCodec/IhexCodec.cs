@@ -470,7 +470,7 @@ namespace IntelHexCodec
 
             for (int i = 0; i < _size; i++)
             {
-                sum += (byte)_data[i];
+                sum += _data[i];
             }
 
             // This is the two's complement of the byte sum, so the sum of data plus checksum is 0
@@ -497,7 +497,7 @@ namespace IntelHexCodec
             
             for (int i = 0; i < _data.Length; i++)
             {
-                m_encoder.put((byte)_data[i]);
+                m_encoder.put(_data[i]);
                 _buffer[index++] = m_encoder.get();
                 _buffer[index++] = m_encoder.get();
             }

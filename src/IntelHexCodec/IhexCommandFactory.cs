@@ -52,7 +52,7 @@ namespace IntelHexCodec
 
             uint addr = Sylelia.Utils.swap_endian(_address);
             Buffer.BlockCopy(BitConverter.GetBytes(addr), 0, data, 0, 4);
-            data[4] = (byte)0;
+            data[4] = 0;
 
             return new IhexRecord(0, CommandCode.JUMP, data);
         }

@@ -81,9 +81,8 @@ namespace IntelHexComm
 
             // read out the kdf data:
             int bytesReceived = 0;
-            // KDFLen is cast to uint, so the length of m_kdfData is exactly the size given by the
-            // device.
-            if (!xfer.ReceiveData(ptrList.KDReadAdr, (uint) ptrList.KDFLen, ptrList.KDReadSel, out m_kdfData, out bytesReceived))
+            // The length of m_kdfData is exactly the size given by the device.
+            if (!xfer.ReceiveData(ptrList.KDReadAdr, ptrList.KDFLen, ptrList.KDReadSel, out m_kdfData, out bytesReceived))
             {
                 FireTransferFailed(MainWindow._Text("Fehler beim Lesen der Kundendaten!"));
                 return;

@@ -78,16 +78,16 @@ namespace IntelHexComm.Structures
             /// length; the extra slot presumably holds a terminator. Text is stored as bytes and
             /// OriginalText as UTF-16 units.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 41)]  // CONST = MAXTEXTLANGE + 1
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = REGELTXTLEN + 1)]
             public byte[] Text;
             public byte TxCount;
             public byte BleepMode;
             /// <summary>
             /// REGELNAMELEN + 1 UTF-16 units.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 33)]  // CONST = REGEL_MAXNAMENLEN + 1
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = REGELNAMELEN + 1)]
             public UInt16[] Name;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 41)]  // CONST = MAXTEXTLANGE + 1
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = REGELTXTLEN + 1)]
             public UInt16[] OriginalText;
         };
 
