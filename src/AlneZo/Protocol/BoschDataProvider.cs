@@ -33,17 +33,17 @@ namespace AlneZo.Protocol
         }
 
         /// <summary>
-        /// Panel-side serial line: 9600 baud, 7 data bits, parity setting 2, stop bits 0, matching
+        /// Panel-side serial line: 9600 baud, 7 data bits, even parity, one stop bit, matching
         /// the 7-bit even setting of the general block.
         /// </summary>
         public override IntelHexComm.Structures.Kdf.TKDSio GetBMZSio()
         {
             IntelHexComm.Structures.Kdf.TKDSio kdfsio = Sylelia.Utils.create_struct<IntelHexComm.Structures.Kdf.TKDSio>();
-            kdfsio.Protokoll = 0x0080;
+            kdfsio.Protokoll = IntelHexComm.Structures.Kdf.SIOPROT_BMZ;
             kdfsio.Baud = 9600;
-            kdfsio.Paritaet = 2;
+            kdfsio.Paritaet = IntelHexComm.Structures.Kdf.SIOPARITY_EVEN;
             kdfsio.DatenBits = 7;
-            kdfsio.StopBits = 0;
+            kdfsio.StopBits = IntelHexComm.Structures.Kdf.STOPBITS_1;
 
             return kdfsio;
         }

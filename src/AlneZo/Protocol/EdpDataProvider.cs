@@ -41,11 +41,11 @@ namespace AlneZo.Protocol
 
             TKDSio kdfsio = Sylelia.Utils.create_struct<TKDSio>();
 
-            kdfsio.Protokoll = 0x0080; 
+            kdfsio.Protokoll = SIOPROT_BMZ; 
             kdfsio.Baud = 19200;
-            kdfsio.Paritaet = 0;
+            kdfsio.Paritaet = SIOPARITY_NONE;
             kdfsio.DatenBits = 8;
-            kdfsio.StopBits = 2;
+            kdfsio.StopBits = STOPBITS_2;
 
             return kdfsio;
 

@@ -16,7 +16,7 @@ namespace AlneZo.Protocol
         public override byte[] GetTkdAllgemein()
         {
             // Starts from the base block so fields not set below keep their base defaults.
-            TKDAllgemein kdf_allgemein = (TKDAllgemein)Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
+            TKDAllgemein kdf_allgemein = Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
             // Protocol 0 selects this panel's protocol in the gateway; the values below are the
             // matching line settings.
             kdf_allgemein.Protocol = 0;
@@ -33,11 +33,11 @@ namespace AlneZo.Protocol
         public override TKDSio GetBMZSio()
         {
             TKDSio sio = Utils.create_struct<TKDSio>();
-            sio.Protokoll = 128;
+            sio.Protokoll = SIOPROT_BMZ;
             sio.Baud = 600;
-            sio.Paritaet = 1;
+            sio.Paritaet = SIOPARITY_ODD;
             sio.DatenBits = 8;
-            sio.StopBits = 0;
+            sio.StopBits = STOPBITS_1;
             return sio;
         }
 

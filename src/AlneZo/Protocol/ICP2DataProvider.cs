@@ -15,7 +15,7 @@ namespace AlneZo.Protocol
         public override byte[] GetTkdAllgemein()
         {
             // Base values are kept except for the fields set below.
-            TKDAllgemein kdf_allgemein = (TKDAllgemein)Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
+            TKDAllgemein kdf_allgemein = Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
             kdf_allgemein.Protocol = 29;
             kdf_allgemein.SIObaud = 9600;
             kdf_allgemein.SIOparity = 110;

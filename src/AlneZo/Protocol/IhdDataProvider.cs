@@ -17,7 +17,7 @@ namespace AlneZo.Protocol
         {
             // Starts from the base block so any fields not overwritten below keep the base
             // defaults; only protocol, serial settings, address and Sys are replaced.
-            TKDAllgemein info = (TKDAllgemein) Sylelia.Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
+            TKDAllgemein info = Sylelia.Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
 
             // Protocol, baud and parity go into the general block; GetBMZSio carries the same baud
             // rate separately, so both must change together.
@@ -40,13 +40,13 @@ namespace AlneZo.Protocol
         {
             TKDSio sio = Sylelia.Utils.create_struct<TKDSio>();
 
-            // Protokoll 128 is the value used by every provider shown here.
-            sio.Protokoll = 128;
+            // SIOPROT_BMZ is the value used by every provider shown here.
+            sio.Protokoll = SIOPROT_BMZ;
             // Must match SIObaud in GetTkdAllgemein.
             sio.Baud = 19200;   
-            sio.Paritaet = 0;
+            sio.Paritaet = SIOPARITY_NONE;
             sio.DatenBits = 8;
-            sio.StopBits = 0;
+            sio.StopBits = STOPBITS_1;
 
             return sio;
         }

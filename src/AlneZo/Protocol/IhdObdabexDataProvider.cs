@@ -14,7 +14,7 @@ namespace AlneZo.Protocol
         {
             // base here is IhdDataProvider, so its settings come in first and are then overwritten
             // with the same values except the baud rate.
-            TKDAllgemein info = (TKDAllgemein) Sylelia.Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
+            TKDAllgemein info = Sylelia.Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
 
             info.Protocol = 41;
             info.SIObaud = 57600;
@@ -31,12 +31,12 @@ namespace AlneZo.Protocol
         {
             TKDSio sio = Sylelia.Utils.create_struct<TKDSio>();
 
-            sio.Protokoll = 128;
+            sio.Protokoll = SIOPROT_BMZ;
             // Must match SIObaud above.
             sio.Baud = 57600;   
-            sio.Paritaet = 0;
+            sio.Paritaet = SIOPARITY_NONE;
             sio.DatenBits = 8;
-            sio.StopBits = 0;
+            sio.StopBits = STOPBITS_1;
 
             return sio;
         }

@@ -14,7 +14,7 @@ namespace AlneZo.Protocol
     {
         public override byte[] GetTkdAllgemein()
         {
-            TKDAllgemein info = (TKDAllgemein) Sylelia.Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
+            TKDAllgemein info = Sylelia.Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
 
             info.Protocol = 38;
             info.SIObaud = 9600;
@@ -33,13 +33,12 @@ namespace AlneZo.Protocol
         {
             TKDSio sio = Sylelia.Utils.create_struct<TKDSio>();
 
-            sio.Protokoll = 128;
+            sio.Protokoll = SIOPROT_BMZ;
             sio.Baud = 9600;   
-            // Paritaet 2 is the only non-zero value among the providers; it is kept alongside the
-            // 'e' parity in the general block.
-            sio.Paritaet = 2;
+            // Even parity, as the 'e' parity in the general block.
+            sio.Paritaet = SIOPARITY_EVEN;
             sio.DatenBits = 8;
-            sio.StopBits = 0;
+            sio.StopBits = STOPBITS_1;
 
             return sio;
         }

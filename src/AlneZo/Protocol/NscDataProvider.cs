@@ -13,7 +13,7 @@ namespace AlneZo.Protocol
     {
         public override byte[] GetTkdAllgemein()
         {
-            TKDAllgemein info = (TKDAllgemein) Sylelia.Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
+            TKDAllgemein info = Sylelia.Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
 
             info.Protocol = 50;
             info.SIObaud = 9600;
@@ -30,11 +30,11 @@ namespace AlneZo.Protocol
         {
             TKDSio sio = Sylelia.Utils.create_struct<TKDSio>();
 
-            sio.Protokoll = 128;
+            sio.Protokoll = SIOPROT_BMZ;
             sio.Baud = 9600;   
-            sio.Paritaet = 0;
+            sio.Paritaet = SIOPARITY_NONE;
             sio.DatenBits = 8;
-            sio.StopBits = 0;
+            sio.StopBits = STOPBITS_1;
 
             return sio;
         }

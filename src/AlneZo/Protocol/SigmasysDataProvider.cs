@@ -15,7 +15,7 @@ namespace AlneZo.Protocol
         public override byte[] GetTkdAllgemein()
         {
             // Base values are kept except for the fields set below.
-            TKDAllgemein kdf_allgemein = (TKDAllgemein)Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
+            TKDAllgemein kdf_allgemein = Utils.buffer_to_struct<TKDAllgemein>(base.GetTkdAllgemein());
             kdf_allgemein.Protocol = 30;
             kdf_allgemein.SIObaud = 4800;
             kdf_allgemein.SIOparity = 101;
@@ -27,11 +27,11 @@ namespace AlneZo.Protocol
         {
             // Panel-side line settings at 4800 baud, matching SIObaud in the general block.
             TKDSio sio = Utils.create_struct<TKDSio>();
-            sio.Protokoll = 128;
+            sio.Protokoll = SIOPROT_BMZ;
             sio.Baud = 4800;
-            sio.Paritaet = 2;
+            sio.Paritaet = SIOPARITY_EVEN;
             sio.DatenBits = 8;
-            sio.StopBits = 0;
+            sio.StopBits = STOPBITS_1;
             return sio;
         }
 
