@@ -227,7 +227,7 @@ namespace IntelHexComm.KdfInterpreter
                 _cynetoConfig.ShowPlannumber = false;
             }
 
-            _cynetoConfig.LeadingZeros = (tkdAllgemein.DisplayProtokollOption & 0x08) != 0;
+            _cynetoConfig.LeadingZeros = (tkdAllgemein.DisplayProtokollOption & DPO_VORNULLEN_ANZEIGEN) != 0;
             
             // Sys[10] is taken only if it names a defined Sonderversion. Otherwise the existing
             // value is kept.
@@ -291,11 +291,11 @@ namespace IntelHexComm.KdfInterpreter
             {
                 BMZ_CYNETO_PortConfig config = null;
 
-                // Only protocol 0x80 configures the panel-side port. Every other protocol value
+                // Only the BMZ protocol configures the panel-side port. Every other protocol value
                 // goes to the CYNETO port, so with several such records the last one wins.
                 switch (tkdSio.Protokoll)
                 {
-                    case 0x80:
+                    case SIOPROT_BMZ:
                         config = _bmzPortConfig;
                         break;
                     default:
@@ -336,19 +336,19 @@ namespace IntelHexComm.KdfInterpreter
             // Unknown parity codes fall back to none.
             switch (kdfSio.Paritaet)
             {
-                case 0:
+                case SIOPARITY_NONE:
                     portConfig.Parity = ParityBits.none;
                     break;
-                case 1:
+                case SIOPARITY_ODD:
                     portConfig.Parity = ParityBits.odd;
                     break;
-                case 2:
+                case SIOPARITY_EVEN:
                     portConfig.Parity = ParityBits.even;
                     break;
-                case 3:
+                case SIOPARITY_0:
                     portConfig.Parity = ParityBits.zero;
                     break;
-                case 4:
+                case SIOPARITY_1:
                     portConfig.Parity = ParityBits.one;
                     break;
                 default:
@@ -358,10 +358,10 @@ namespace IntelHexComm.KdfInterpreter
 
             switch (kdfSio.StopBits)
             {
-                case 0:
+                case STOPBITS_1:
                     portConfig.StopBit = StopBits.one;
                     break;
-                case 2:
+                case STOPBITS_2:
                     portConfig.StopBit = StopBits.two;
                     break;
                 default:
@@ -386,7 +386,7 @@ namespace IntelHexComm.KdfInterpreter
             {
                 _cynetoConfig.DefaultTextRule = getString(tkdCynetoKonfig.OriginalTextRule);
                 // A stored timeout of 0 means the default of 120000.
-                _cynetoConfig.CynetoComTimeout = (uint)((tkdCynetoKonfig.ComTimeout > 0) ? (int)tkdCynetoKonfig.ComTimeout : 120000);
+                _cynetoConfig.CynetoComTimeout = (tkdCynetoKonfig.ComTimeout > 0) ? tkdCynetoKonfig.ComTimeout : 120000;
             }
             else
             {
@@ -448,13 +448,13 @@ namespace IntelHexComm.KdfInterpreter
                 // Event kind 0 is incoming, 1 is outgoing, and 2 or any unknown value means both.
                 switch (tkdCynetoRule.Info.EventArt)
                 {
-                    case 0:
+                    case EVENTART_KOMMEND:
                         rule.RuleType = RuleTypes.In;
                         break;
-                    case 1:
+                    case EVENTART_GEHEND:
                         rule.RuleType = RuleTypes.Out;
                         break;
-                    case 2:
+                    case EVENTART_BEIDE:
                     default:
                         rule.RuleType = RuleTypes.InAndOut;
                         break;
@@ -474,7 +474,7 @@ namespace IntelHexComm.KdfInterpreter
                     rule.DeviceType = DeviceType.DEV_ANYTYPE;
                 }
 
-                _ruleNumberMap.Add((int)tkdCynetoRule.Nummer, rule);
+                _ruleNumberMap.Add(tkdCynetoRule.Nummer, rule);
                 _rulesList.Add(rule);
             }
             return true;
@@ -514,13 +514,13 @@ namespace IntelHexComm.KdfInterpreter
 
                 switch (tkdCynetoExclusion.Info.EventArt)
                 {
-                    case 0:
+                    case EVENTART_KOMMEND:
                         exclusion.RuleType = RuleTypes.In;
                         break;
-                    case 1:
+                    case EVENTART_GEHEND:
                         exclusion.RuleType = RuleTypes.Out;
                         break;
-                    case 2:
+                    case EVENTART_BEIDE:
                     default:
                         exclusion.RuleType = RuleTypes.InAndOut;
                         break;
@@ -537,7 +537,7 @@ namespace IntelHexComm.KdfInterpreter
                     exclusion.DeviceType = DeviceType.DEV_ANYTYPE;
                 }
 
-                _exclusionNumberMap.Add((int)tkdCynetoExclusion.Nummer, exclusion);
+                _exclusionNumberMap.Add(tkdCynetoExclusion.Nummer, exclusion);
                 _exclusionList.Add(exclusion);
             }
             return true;
@@ -551,7 +551,7 @@ namespace IntelHexComm.KdfInterpreter
                 pager.PagerPhoneNumber = getString(tkdCynetoPager.TelNo);
                 pager.MaxPriority = tkdCynetoPager.MaxPrio;
 
-                _pagerNumberMap.Add((int)tkdCynetoPager.Nummer, pager);
+                _pagerNumberMap.Add(tkdCynetoPager.Nummer, pager);
                 _pagerList.Add(pager);
             }
             return true;
@@ -563,7 +563,7 @@ namespace IntelHexComm.KdfInterpreter
             {
                 PagerGroup pagerGrp = new PagerGroup(getString(tkdCynetoPagerGrp.Name));
 
-                _pagerGrpNumberMap.Add((int)tkdCynetoPagerGrp.Nummer, pagerGrp);
+                _pagerGrpNumberMap.Add(tkdCynetoPagerGrp.Nummer, pagerGrp);
                 _pagerGroupList.Add(pagerGrp);
             }
             return true;
@@ -608,18 +608,18 @@ namespace IntelHexComm.KdfInterpreter
         private bool readPagerGrpRelation(byte[] _kdf, datafield _field, List<PagerGroup> _pagerGroupList,
             Dictionary<int, PagerGroup> _pagerGrpNumberMap, List<Pager> _pagerList, Dictionary<int, Pager> _pagerNumberMap)
         {
-            foreach (TKDPagerGrpZuPager tkdPagerToPagerGrp in KdfHelper.GetRecords<TKDPagerGrpZuPager>(_kdf, _field))
+            foreach (TKDPagerGrpZuPager tkdPagerGrpToPager in KdfHelper.GetRecords<TKDPagerGrpZuPager>(_kdf, _field))
             {
                 PagerGroup pagerGrp;
                 
                 // The pager group and the pager must both already be known, so 'E' must follow the
                 // 'L' and 'M' fields.
-                if (!_pagerGrpNumberMap.TryGetValue(tkdPagerToPagerGrp.PagerGruppe, out pagerGrp))
+                if (!_pagerGrpNumberMap.TryGetValue(tkdPagerGrpToPager.PagerGruppe, out pagerGrp))
                     return false;
 
                 Pager pager;
 
-                if (!_pagerNumberMap.TryGetValue(tkdPagerToPagerGrp.Pager, out pager))
+                if (!_pagerNumberMap.TryGetValue(tkdPagerGrpToPager.Pager, out pager))
                     return false;
 
                 pagerGrp.Pagers.Add(pager);
@@ -632,7 +632,7 @@ namespace IntelHexComm.KdfInterpreter
             foreach (TKDTextTrigger tkdTextTrigger in KdfHelper.GetRecords<TKDTextTrigger>(_kdf, _field))
             {
                 TextTrigger tt = new TextTrigger(getString(tkdTextTrigger.OriginalText), tkdTextTrigger.Option);
-                _triggerNumberMap.Add((int)tkdTextTrigger.Nummer, tt);
+                _triggerNumberMap.Add(tkdTextTrigger.Nummer, tt);
             }
             return true;
         }
@@ -717,8 +717,7 @@ namespace IntelHexComm.KdfInterpreter
             {
                 // The Unicode value is cast straight to char, so values above 0xFFFF lose their
                 // high bits.
-                CharacterConversion ucc = new CharacterConversion((char)tkdChar.Unicode, tkdChar.AsciiCode);
-                _list.Add(ucc);
+                _list.Add(new CharacterConversion((char)tkdChar.Unicode, tkdChar.AsciiCode));
             }
             return true;
         }
@@ -869,8 +868,7 @@ namespace IntelHexComm.KdfInterpreter
             
             Sylelia.Utils.array_convert_copy<T, char>(_seq, s, _seq.Length);
                  
-            string retStr = new string(s);
-            return retStr.TrimEnd('\0');
+            return new string(s).TrimEnd('\0');
         }
 
         /// <summary>
@@ -965,7 +963,7 @@ namespace IntelHexComm.KdfInterpreter
 
                             byte[] newRecordArr = Sylelia.Utils.struct_to_buffer(ref newRecord);
 
-                            if (!safeCopy(newRecordArr, 0, newData, (int)copyToOffset, newRecordArr.Length))
+                            if (!safeCopy(newRecordArr, 0, newData, copyToOffset, newRecordArr.Length))
                                 return false;
 
                             copyToOffset += newRecordArr.Length;
@@ -1015,7 +1013,7 @@ namespace IntelHexComm.KdfInterpreter
 
                             byte[] newRecordArr = Sylelia.Utils.struct_to_buffer(ref newRecord);
 
-                            if (!safeCopy(newRecordArr, 0, newData, (int)copyToOffset, newRecordArr.Length))
+                            if (!safeCopy(newRecordArr, 0, newData, copyToOffset, newRecordArr.Length))
                                 return false;
 
                             copyToOffset += newRecordArr.Length;

@@ -261,7 +261,7 @@ namespace IntelHexComm.KdfInterpreter
         TKDHeader BuildKdfHeader(byte[] _kdf, ref UInt32 lastKdfAddress, ref int dataFieldIndex)
         {
             TKDHeader kdfHeader = Utils.create_struct<TKDHeader>();
-            // FieldNum 22 is the total of the datafields written: 5 fixed blocks, 3 dummy tables
+            // FieldNum DATAFIELDNUM (22) is the total of the datafields written: 5 fixed blocks, 3 dummy tables
             // and the 14 generated tables.
             kdfHeader.fixInfo.VersionX = 1;
             kdfHeader.fixInfo.VersionY = 1;
@@ -273,9 +273,9 @@ namespace IntelHexComm.KdfInterpreter
             kdfHeader.fixInfo.Ident[5] = (byte)'K';
             kdfHeader.fixInfo.Ident[6] = (byte)'D';
             kdfHeader.fixInfo.Ident[7] = (byte)'F';
-            kdfHeader.fixInfo.Ident[8] = (byte)0;
+            kdfHeader.fixInfo.Ident[8] = 0;
             kdfHeader.fixInfo.Len = (ushort)Utils.size_of<TKDHeader>.Size;
-            kdfHeader.fixInfo.FieldNum = 22;
+            kdfHeader.fixInfo.FieldNum = DATAFIELDNUM;
 
             // Data starts directly after the header. The header bytes themselves are copied in at
             // offset 0 at the end of copyKdfRecords.
@@ -382,7 +382,7 @@ namespace IntelHexComm.KdfInterpreter
 
                     //Enable "Zeros" in display
                     if (m_cynetoConfig.LeadingZeros)
-                        gen.DisplayProtokollOption |= 0x0008;
+                        gen.DisplayProtokollOption |= DPO_VORNULLEN_ANZEIGEN;
                     else
                         gen.DisplayProtokollOption &= 0xFFF7;
 
@@ -445,11 +445,11 @@ namespace IntelHexComm.KdfInterpreter
                         recordStruct.Ident = text.Ident;
                         recordStruct.Nummer = text.Nummer;
 
-                        string defaultString;
-                        if (eventNameMap.TryGetValue(text.Nummer, out defaultString))
+                        string configuredText;
+                        if (eventNameMap.TryGetValue(text.Nummer, out configuredText))
                         {
                             //Overwrite the predefined string with our own version
-                            byte[] stringBytes = Encoding.Default.GetBytes(defaultString);
+                            byte[] stringBytes = Encoding.Default.GetBytes(configuredText);
                             // Configured texts longer than the record's Text field are cut to its
                             // length. They are encoded with the system default ANSI code page, not
                             // through cynetoTextEncoding.
@@ -466,8 +466,7 @@ namespace IntelHexComm.KdfInterpreter
                         recordStruct.CheckSum = KdfHelper.CalcChecksum(recordStruct);
 
                         //Place the new record at the end of the block
-                        byte[] tmpBytes = Utils.struct_to_buffer<TKDSysText>(ref recordStruct);
-                        Buffer.BlockCopy(tmpBytes, 0, newBlock, offset, _field.Len);
+                        Buffer.BlockCopy(Utils.struct_to_buffer(ref recordStruct), 0, newBlock, offset, _field.Len);
                         offset += _field.Len;
                     }
 
@@ -574,10 +573,10 @@ namespace IntelHexComm.KdfInterpreter
         void createKdfRecords()
         {
             // Create SIO records
-            m_kdfSios.Add(SioToKdf(1, m_cynetoPortConfig, 1));
-            // Record 1 is the CYNETO port with protocol 1. Record 2 is the panel port with protocol
-            // 128.
-            m_kdfSios.Add(SioToKdf(128, m_bmzPortConfig, 2));
+            m_kdfSios.Add(SioToKdf(SIOPROT_CYNETO, m_cynetoPortConfig, 1));
+            // Record 1 is the CYNETO port with its protocol. Record 2 is the panel port with the
+            // BMZ protocol.
+            m_kdfSios.Add(SioToKdf(SIOPROT_BMZ, m_bmzPortConfig, 2));
 
             // Create Rule records
             Dictionary<Rule, int> rRuleMap = new Dictionary<Rule, int>(
@@ -838,21 +837,21 @@ namespace IntelHexComm.KdfInterpreter
             kdfSio.DatenBits= _portConfig.DataBits;
             switch(_portConfig.Parity)
             {
-                case ParityBits.none:  kdfSio.Paritaet = 0; break;
-                case ParityBits.odd:   kdfSio.Paritaet = 1; break;
-                case ParityBits.even:  kdfSio.Paritaet = 2; break;
-                case ParityBits.zero:  kdfSio.Paritaet = 3; break;
-                case ParityBits.one:   kdfSio.Paritaet = 4; break;
-                default:               kdfSio.Paritaet = 0; break;
+                case ParityBits.none:  kdfSio.Paritaet = SIOPARITY_NONE; break;
+                case ParityBits.odd:   kdfSio.Paritaet = SIOPARITY_ODD; break;
+                case ParityBits.even:  kdfSio.Paritaet = SIOPARITY_EVEN; break;
+                case ParityBits.zero:  kdfSio.Paritaet = SIOPARITY_0; break;
+                case ParityBits.one:   kdfSio.Paritaet = SIOPARITY_1; break;
+                default:               kdfSio.Paritaet = SIOPARITY_NONE; break;
             }
 
             switch(_portConfig.StopBit)
             {
-                case StopBits.one: kdfSio.StopBits = 0; break;
-                // A one-and-a-half stop bit setting is written as 0, the same as one stop bit.
-                case StopBits.two: kdfSio.StopBits = 2; break;
+                case StopBits.one: kdfSio.StopBits = STOPBITS_1; break;
+                // A one-and-a-half stop bit setting is written as STOPBITS_1, the same as one stop bit.
+                case StopBits.two: kdfSio.StopBits = STOPBITS_2; break;
                 case StopBits.onePointFive:
-                default: kdfSio.StopBits = 0; break;
+                default: kdfSio.StopBits = STOPBITS_1; break;
             }
             
             // This are trigger flags
@@ -934,7 +933,7 @@ namespace IntelHexComm.KdfInterpreter
                 m_cynetoConfig.DefaultTextRule,
                 kdfConfig.DefaultTextRule,
                 kdfConfig.OriginalTextRule,
-                40);
+                REGELTXTLEN);
 
             kdfConfig.ComTimeout = m_cynetoConfig.CynetoComTimeout;
 
@@ -1008,12 +1007,12 @@ namespace IntelHexComm.KdfInterpreter
 
             foreach (KeyValuePair<ushort, List<T>> kv in _map)
             {
-                foreach (T _singleMap in kv.Value)
+                foreach (T element in kv.Value)
                 {
                     if (_numMap != null)
-                        _numMap.Add(_singleMap, currKdfNum);
+                        _numMap.Add(element, currKdfNum);
 
-                    KdfElem tmpTKD = _convertFunc(_singleMap, kv.Key);
+                    KdfElem tmpTKD = _convertFunc(element, kv.Key);
                     // Nummer and checksum are set here for every record, so the converters may
                     // leave both at 0. The checksum has to be computed after Nummer is set.
                     tmpTKD.SetNummer((ushort)currKdfNum);
@@ -1055,8 +1054,8 @@ namespace IntelHexComm.KdfInterpreter
             // Former "Trigger1Txt" and "Trigger2Txt" are now
             // somewhere else (see TextTrigger table)
             // "Reserve" is for later extension... maybe
-            copyTextToKdf(_rule.Name, null, tKdfRule.Info.Name, 32);
-            copyTextToKdf(_rule.CustomMessage, tKdfRule.Info.Text, tKdfRule.Info.OriginalText, 40);
+            copyTextToKdf(_rule.Name, null, tKdfRule.Info.Name, REGELNAMELEN);
+            copyTextToKdf(_rule.CustomMessage, tKdfRule.Info.Text, tKdfRule.Info.OriginalText, REGELTXTLEN);
             tKdfRule.Reserve = 0;
             tKdfRule.CheckSum   = KdfHelper.CalcChecksum(tKdfRule);
 
@@ -1078,9 +1077,9 @@ namespace IntelHexComm.KdfInterpreter
                 Utils.array_convert_copy<char, ushort>(_srcText.ToCharArray(), _dstUnicodeArray, Math.Min(_srcText.Length, _arraySize));
         }
 
-        byte eventCodeToKdf(EventCodes eventCodes)
+        byte eventCodeToKdf(EventCodes _eventCode)
         {
-            return KdfHelper.EventCodeToKdf(eventCodes);
+            return KdfHelper.EventCodeToKdf(_eventCode);
         }
 
         TKDCynetoAusnahme exclusionToKdf(RuleExclusion _exclusion, int _ruleIndex)
@@ -1107,8 +1106,8 @@ namespace IntelHexComm.KdfInterpreter
             tExclusion.Info.Priority                = _exclusion.Priority;
             tExclusion.Info.CallType                = _exclusion.CallType;
             
-            copyTextToKdf(_exclusion.Name, null, tExclusion.Info.Name, 32);
-            copyTextToKdf(_exclusion.CustomMessage, tExclusion.Info.Text, tExclusion.Info.OriginalText, 40);
+            copyTextToKdf(_exclusion.Name, null, tExclusion.Info.Name, REGELNAMELEN);
+            copyTextToKdf(_exclusion.CustomMessage, tExclusion.Info.Text, tExclusion.Info.OriginalText, REGELTXTLEN);
             tExclusion.Reserve                      = 0;
             tExclusion.CheckSum                     = 0;
             return tExclusion;
@@ -1124,7 +1123,7 @@ namespace IntelHexComm.KdfInterpreter
             Utils.array_convert_copy<char, ushort>(
                 _pagerGroup.GroupName.ToCharArray(),
                 tPagerGroup.Name,
-                Math.Min(_pagerGroup.GroupName.Length, 32));
+                Math.Min(_pagerGroup.GroupName.Length, PAGERNAMELEN));
             tPagerGroup.CheckSum = KdfHelper.CalcChecksum(tPagerGroup);
             return tPagerGroup;
         }
@@ -1137,14 +1136,14 @@ namespace IntelHexComm.KdfInterpreter
             Utils.array_convert_copy<char, ushort>(
                 _pager.PagerName.ToCharArray(),
                 tPager.Name,
-                Math.Min(_pager.PagerName.Length, 32));
+                Math.Min(_pager.PagerName.Length, PAGERNAMELEN));
 
             // The phone number is encoded as ASCII, where characters outside ASCII become '?'. At
             // most 32 bytes are copied.
             Array.Copy(
                 Encoding.ASCII.GetBytes(_pager.PagerPhoneNumber),
                 tPager.TelNo,
-                Math.Min(_pager.PagerPhoneNumber.Length, 32));
+                Math.Min(_pager.PagerPhoneNumber.Length, PAGERTELNOLEN));
             tPager.MaxPrio = _pager.MaxPriority;
             tPager.CheckSum = KdfHelper.CalcChecksum(tPager);
             return tPager;
@@ -1201,7 +1200,7 @@ namespace IntelHexComm.KdfInterpreter
                 _triggerText,
                 tTrigger.Text,
                 tTrigger.OriginalText,
-                40);
+                REGELTXTLEN);
 
             tTrigger.CheckSum   = KdfHelper.CalcChecksum(tTrigger);
             return tTrigger;
@@ -1238,8 +1237,8 @@ namespace IntelHexComm.KdfInterpreter
             TKDUnicodeKonvert conv = Utils.create_struct<TKDUnicodeKonvert>();
             conv.Ident = identToByte('Y');
             conv.Nummer = (ushort)_num;
-            conv.Unicode = (ushort)_conv.OriginalCharacter;
-            conv.AsciiCode = (byte)_conv.ConvertedCharacterByteValue;
+            conv.Unicode = _conv.OriginalCharacter;
+            conv.AsciiCode = _conv.ConvertedCharacterByteValue;
             conv.CheckSum = KdfHelper.CalcChecksum(conv);
 
             return conv;
