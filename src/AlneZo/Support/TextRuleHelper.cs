@@ -539,8 +539,7 @@ namespace AlneZo.Support
                         {
                             if (Uri.IsHexDigit(cText))
                             {
-                                int _hexcode = Uri.FromHex(cText);
-                                iHexcode = (iHexcode * 16) + _hexcode;
+                                iHexcode = (iHexcode * 16) + Uri.FromHex(cText);
                             }
                         }
                         else if (Char.IsDigit(cText))
@@ -633,7 +632,7 @@ namespace AlneZo.Support
                 {
                     if (ersatzText != null)
                     {
-                        int i2 = 0;
+                        int outIndex = 0;
                         string out_str;
 
                         // Negative offset counts from the end: text "ABCDEF" with "[E-2]" gives
@@ -659,9 +658,9 @@ namespace AlneZo.Support
                         if (iPretextStart >= 0 && out_str.Length == 0)
                             _sb.Length = iPretextStart;
                         
-                        while (iLength-- != 0 && _sb.Length < _maxOutLength && i2 < out_str.Length)
+                        while (iLength-- != 0 && _sb.Length < _maxOutLength && outIndex < out_str.Length)
                         {
-                            _sb.Append(out_str[i2++]);
+                            _sb.Append(out_str[outIndex++]);
                         }
 
                     }

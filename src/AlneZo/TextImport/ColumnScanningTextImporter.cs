@@ -118,13 +118,13 @@ namespace AlneZo.TextImport
 			
 			// calc bytecount per row
 			
-			long nBytesPerRow = 0;
-			// Holds the whole file size at first; it is divided by the row count below to give an
-			// estimated byte count per row for progress.
+			long nFileSize = 0;
+			// The whole file size is divided by the row count below to give an estimated byte
+			// count per row for progress.
 			try
 			{
 				System.IO.FileInfo info = new System.IO.FileInfo(_filename);
-				nBytesPerRow = info.Length;
+				nFileSize = info.Length;
 			}
 			catch(System.IO.IOException)
 			{}
@@ -142,7 +142,7 @@ namespace AlneZo.TextImport
 					// Example: a 3000-byte file with 100 rows gives 30 bytes per row. Rows that
 					// produce no element keep adding to the sum, so the next reported element
 					// carries their bytes too.
-					int nBytesPerRow2 = (int)(nBytesPerRow / rows);
+					int nBytesPerRow = (int)(nFileSize / rows);
 					
 					long nBytesSummerizedTimes = 0;
 					
@@ -154,7 +154,7 @@ namespace AlneZo.TextImport
 						ElementText elementText;
 						bool ret = ReadRow(i, cols, _options, out elementText);
 						
-						nBytesSummerizedTimes+=nBytesPerRow2;
+						nBytesSummerizedTimes+=nBytesPerRow;
 						
 						if(ret == true)
 						{
@@ -259,7 +259,7 @@ namespace AlneZo.TextImport
 					
 					if(uint.TryParse(originalValue, out uintValue)==false)
 						break;
-					_element.Zone = (uint)uintValue;
+					_element.Zone = uintValue;
 					lastColIndexFound++;
 					break;
 				}
@@ -276,10 +276,10 @@ namespace AlneZo.TextImport
 				}
 				case Spalte.Text:
 				{
-					// The first text column is cut to 40 characters; the second text column is
+					// The first text column is cut to ELEMENT_TXTSIZE (40) characters; the second text column is
 					// appended afterwards with a separating space and is not cut.
 					_element.Text += cell;
-					_element.Text = _element.Text.Substring(0, Math.Min(40,_element.Text.Length));
+					_element.Text = _element.Text.Substring(0, Math.Min(IntelHexComm.Structures.Kdf.ELEMENT_TXTSIZE,_element.Text.Length));
 					
 				
 					lastColIndexFound++;

@@ -327,7 +327,7 @@ namespace AlneZo.TextImport
 						{
 							// Control groups are imported as DEV_AE and everything else as
 							// DEV_GRPMELD.
-							ElementText elm = new ElementText((EventCodes)254, prcObj.isSteuerGrp() ? DeviceType.DEV_AE : DeviceType.DEV_GRPMELD, 0, gruppe, (ushort)melder, text);
+							ElementText elm = new ElementText((EventCodes)254, prcObj.isSteuerGrp() ? DeviceType.DEV_AE : DeviceType.DEV_GRPMELD, 0, gruppe, melder, text);
 							bag.Add(elm);
 	
 							OnElementTextImported(new ElementTextImportedEventArgs(){ElementText=elm, BytesProcessed=(binRead.BaseStream.Position-bytesProcessed)});

@@ -461,7 +461,7 @@ namespace AlneZo.Transfer
             uint currentPage = 0;
 
             // this function will be called whenever a page has been received (automatically by the codec):
-            OnDataReceiveStatus os = delegate(object sender, DataReceiveStatusEventArgs e)
+            OnDataReceiveStatus receiveStatusHandler = delegate(object sender, DataReceiveStatusEventArgs e)
                                          {
                                              // calculate progress in percent:
                                              int progress = (int) (((currentPage + e.Address))*100/_dataSize);
@@ -474,7 +474,7 @@ namespace AlneZo.Transfer
                                          };
             // This handler must be removed on every exit path, as done below. Otherwise later
             // transfers on the same command layer would keep reporting through it.
-            m_ihexCommandLayer.DataReceiveStatus += os.Invoke;
+            m_ihexCommandLayer.DataReceiveStatus += receiveStatusHandler.Invoke;
 
             OnTransferProgress(0, MainWindow._Text("Empfange KDF-Daten"));
 
@@ -483,7 +483,7 @@ namespace AlneZo.Transfer
 
             if (!m_ihexCommandLayer.SendCommandReceiveAck(memSelectorCommand))
             {
-                m_ihexCommandLayer.DataReceiveStatus -= os.Invoke;
+                m_ihexCommandLayer.DataReceiveStatus -= receiveStatusHandler.Invoke;
                 return false;
             }
 
@@ -512,7 +512,7 @@ namespace AlneZo.Transfer
 
                 if (!m_ihexCommandLayer.SendCommandReceiveData(readCommand, receiveBuffer, out numBytes))
                 {
-                    m_ihexCommandLayer.DataReceiveStatus -= os.Invoke;
+                    m_ihexCommandLayer.DataReceiveStatus -= receiveStatusHandler.Invoke;
                     return false;
                 }
 
@@ -524,7 +524,7 @@ namespace AlneZo.Transfer
                 _bytesReceived = _bytesReceived + numBytes;
             }
 
-            m_ihexCommandLayer.DataReceiveStatus -= os.Invoke;
+            m_ihexCommandLayer.DataReceiveStatus -= receiveStatusHandler.Invoke;
 
             return true;
         }
