@@ -68,11 +68,9 @@ public class StackPanel : Panel
 
 
 
-            Control child;
-            Size size2;
-            foreach (object obj in parent.Controls)
+            Size size;
+            foreach (Control child in parent.Controls)
             {
-                child = (Control)obj;
                 if (!child.Visible)
                     continue;
 
@@ -81,9 +79,9 @@ public class StackPanel : Panel
                 loc.Offset(child.Margin.Left, child.Margin.Top);
 
                 child.Location = loc; // <-- assign the Location before resizing for faster performance
-                size2 = child.GetPreferredSize(rect.Size);
-                if (!child.AutoSize) size2.Width = rect.Width - child.Margin.Left - child.Margin.Right;
-                child.Size = size2;
+                size = child.GetPreferredSize(rect.Size);
+                if (!child.AutoSize) size.Width = rect.Width - child.Margin.Left - child.Margin.Right;
+                child.Size = size;
 
                 loc.X = rect.X; // <-- reset the X while keeping the Y
                 loc.Y += child.Height + child.Margin.Bottom;
@@ -96,15 +94,14 @@ public class StackPanel : Panel
 
                 // Only sizes are recomputed; the positions from the first pass are kept, because
                 // narrowing affects width, not the top edges.
-                foreach (object obj in parent.Controls)
+                foreach (Control child in parent.Controls)
                 {
-                    child = (Control)obj;
                     if (!child.Visible)
                         continue;
 
-                    size2 = child.GetPreferredSize(rect.Size);
-                    if (!child.AutoSize) size2.Width = rect.Width - child.Margin.Left - child.Margin.Right;
-                    child.Size = size2;
+                    size = child.GetPreferredSize(rect.Size);
+                    if (!child.AutoSize) size.Width = rect.Width - child.Margin.Left - child.Margin.Right;
+                    child.Size = size;
                 }
             }
 

@@ -191,10 +191,8 @@ namespace Reports
             }
 
             // Rest ausgeben
-            SizeF rsize = g.MeasureString(rest, f);
             // Always writes the last row, so an empty text still takes one line of height.
             AddTextRow(rest, m_lineHeight * scale, f, link);
-            rest = "";
         }
 
         private void AddTableHeader(XmlNode tableHeaderNode, List<float> colWidths, float border) 
@@ -283,9 +281,8 @@ namespace Reports
             List<float> colWidths = new List<float>();
             // First pass: each column gets the width of its widest cell plus one line height of
             // padding; bold header cells are measured in bold.
-            foreach (object o in tableNode)
+            foreach (XmlNode n in tableNode)
             {
-                XmlNode n = (XmlNode)o;
                 if (n.Name == "r" || n.Name == "h")
                 {
                     //
@@ -337,10 +334,8 @@ namespace Reports
 
             // Einzelne Zeilen der Tabelle ausgeben
             XmlNode tableHeaderNode = null;
-            foreach (object o in tableNode)
+            foreach (XmlNode n in tableNode)
             {
-                XmlNode n = (XmlNode)o;
-
                 // Kopf
                 if (n.Name == "h")
                 {
@@ -477,10 +472,8 @@ namespace Reports
                 //
                 // Berichtstext generieren.
                 //
-                foreach (object o in m_xmlNode.ChildNodes)
+                foreach (XmlNode n in m_xmlNode.ChildNodes)
                 {
-                    XmlNode n = (XmlNode)o;
-
                     // Kurztext
                     if (n.Name == "s")
                     {

@@ -32,23 +32,23 @@ namespace Reports
             // link is empty.
             Link = "";
 
-            float i = Area.Top;
-            float ii;
+            float rowTop = Area.Top;
+            float colLeft;
 
             foreach (Row row in Rows)
             {
-                ii = Area.Left;
+                colLeft = Area.Left;
                 foreach (Col col in row.Cols)
                 {
-                    if (y >= i && y < i + row.Height &&
-                        x >= ii && x < ii + col.Width)
+                    if (y >= rowTop && y < rowTop + row.Height &&
+                        x >= colLeft && x < colLeft + col.Width)
                     {
                         Link = col.Link;
                     }
 
-                    ii += col.Width;
+                    colLeft += col.Width;
                 }
-                i += row.Height;
+                rowTop += row.Height;
             }
         }
 

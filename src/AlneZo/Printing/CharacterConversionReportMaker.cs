@@ -24,9 +24,9 @@ namespace AlneZo.Printing
 
         public void ReportElement(XmlStringBuilder _str, Object _element)
         {
-            CharacterConversion inlineTextV2 = _element as CharacterConversion;
+            CharacterConversion conversion = _element as CharacterConversion;
             // Elements of any other type are skipped silently.
-            if (inlineTextV2 != null)
+            if (conversion != null)
             {
                 // Example: 'Ä' (0x00C4) becomes 'A' (65 / 0x41). Index 3 is used twice, once as a
                 // decimal and once as two-digit hex.
@@ -35,10 +35,10 @@ namespace AlneZo.Printing
                     <c>'{0}' (0x{1:X4})</c> <c>'{2}' ({3} / 0x{3:X2})</c>
                 </r>
                 ",
-                    inlineTextV2.OriginalCharacter,
-                    (ushort)inlineTextV2.OriginalCharacter,
-                    (char)inlineTextV2.ConvertedCharacterByteValue,
-                    inlineTextV2.ConvertedCharacterByteValue);
+                    conversion.OriginalCharacter,
+                    (ushort)conversion.OriginalCharacter,
+                    (char)conversion.ConvertedCharacterByteValue,
+                    conversion.ConvertedCharacterByteValue);
             }
         }
 
