@@ -671,7 +671,7 @@ namespace Sylelia
         /// <param name="_wordhi"></param>
         /// <param name="_wordlo"></param>
         /// <returns></returns>
-        public static uint make_dword(ushort _wordhi, ushort _wordlo) { return ((uint)_wordhi << 16) | (uint)_wordlo; }
+        public static uint make_dword(ushort _wordhi, ushort _wordlo) { return ((uint)_wordhi << 16) | _wordlo; }
 
         /// <summary>
         /// Reverses the byte order within a word, so that
@@ -884,7 +884,7 @@ namespace Sylelia
 
         public static string array_toString<T>(T[] _array, int _count, string _elementFormat, string _separator, bool _suppressLastSeparator, bool _reverseElements)
         {
-            int low, high, step;
+            int index, end, step;
 
             int element_count = Math.Min(_array.Length, _count);
             // This only presizes the builder; the 4 is an estimate of the average element width.
@@ -893,28 +893,28 @@ namespace Sylelia
             {
                 if (_reverseElements)
                 {
-                    low = element_count - 1;
-                    // high is one step past the last element, so the loop stops once it has
+                    index = element_count - 1;
+                    // end is one step past the last element, so the loop stops once it has
                     // visited index 0 or element_count - 1.
-                    high = -1;
+                    end = -1;
                     step = -1;
                 }
                 else
                 {
-                    low = 0;
-                    high = element_count;
+                    index = 0;
+                    end = element_count;
                     step = 1;
                 }
-                if (low != high)
+                if (index != end)
                 {
-                    result.AppendFormat(_elementFormat, _array[low]);
-                    low += step;
+                    result.AppendFormat(_elementFormat, _array[index]);
+                    index += step;
                 }
-                while (low != high)
+                while (index != end)
                 {
                     result.Append(_separator);
-                    result.AppendFormat(_elementFormat, _array[low]);
-                    low += step;
+                    result.AppendFormat(_elementFormat, _array[index]);
+                    index += step;
                 }
                 // Unless suppressed, the separator is also appended after the last element.
                 // Example: {1,2} with "," gives "1,2,".
@@ -1117,8 +1117,7 @@ namespace Sylelia
             /// </returns>
             public bool Equals(T x, T y)
             {
-                bool result = ReferenceEquals(x, y);
-                return result;
+                return ReferenceEquals(x, y);
             }
             /// <summary>
             /// Implements a simple hashcode wrapper over the inner hashcode provider
@@ -1129,8 +1128,7 @@ namespace Sylelia
             {
                 // The identity hash, like Equals, ignores overrides, so a key whose own hash
                 // changes with its state is still found.
-                int result = System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
-                return result;
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
             }
         } // class ReferenceEqualityComparer<T>
 

@@ -53,23 +53,23 @@ namespace USBCS
 		public const UInt32 FT_OPEN_BY_DESCRIPTION = 2;
 		public const UInt32 FT_OPEN_BY_LOCATION = 4;
 
-		public const byte FT_BITS_8 = (byte)8;
-		public const byte FT_BITS_7 = (byte)7;
-		public const byte FT_BITS_6 = (byte)6;
-		public const byte FT_BITS_5 = (byte)5;
+		public const byte FT_BITS_8 = 8;
+		public const byte FT_BITS_7 = 7;
+		public const byte FT_BITS_6 = 6;
+		public const byte FT_BITS_5 = 5;
 		
 		/// <summary>
 		/// These are driver codes, not counts: 0 selects one stop bit and 1 selects one and a half.
 		/// </summary>
-		public const byte FT_STOP_BITS_1 = (byte)0;
-		public const byte FT_STOP_BITS_1_5 = (byte)1;
-		public const byte FT_STOP_BITS_2 = (byte)2;
+		public const byte FT_STOP_BITS_1 = 0;
+		public const byte FT_STOP_BITS_1_5 = 1;
+		public const byte FT_STOP_BITS_2 = 2;
 		
-		public const byte FT_PARITY_NONE = (byte)0;
-		public const byte FT_PARITY_ODD = (byte)1;
-		public const byte FT_PARITY_EVEN = (byte)2;
-		public const byte FT_PARITY_MARK = (byte)3;
-		public const byte FT_PARITY_SPACE = (byte)4;
+		public const byte FT_PARITY_NONE = 0;
+		public const byte FT_PARITY_ODD = 1;
+		public const byte FT_PARITY_EVEN = 2;
+		public const byte FT_PARITY_MARK = 3;
+		public const byte FT_PARITY_SPACE = 4;
 		
 		/// <summary>
 		/// The flow modes are separate bits in the upper byte of a 16-bit value and are passed to
@@ -80,11 +80,11 @@ namespace USBCS
 		public const UInt16 FT_FLOW_DTR_DSR = 0x0200;
 		public const UInt16 FT_FLOW_XON_XOFF = 0x0400;
 		
-		public const byte FT_PURGE_RX = (byte)1;
-		public const byte FT_PURGE_TX = (byte)2;
+		public const byte FT_PURGE_RX = 1;
+		public const byte FT_PURGE_TX = 2;
 
-		public const UInt32 FT_EVENT_RXCHAR = (UInt32)1;
-		public const UInt32 FT_EVENT_MODEM_STATUS = (UInt32)2;
+		public const UInt32 FT_EVENT_RXCHAR = 1;
+		public const UInt32 FT_EVENT_MODEM_STATUS = 2;
 		
 		#endregion
 

@@ -107,7 +107,7 @@ namespace USBCS
                     m_ftdi.ResetDevice();
 
                     // purge transmit and receive buffers of the driver
-                    m_ftdi.Purge(3);
+                    m_ftdi.Purge(FTDIWrapper.FT_PURGE_RX | FTDIWrapper.FT_PURGE_TX);
 
                     m_ftdi.ResetDevice();
 
