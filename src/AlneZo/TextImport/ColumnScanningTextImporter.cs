@@ -202,7 +202,7 @@ namespace AlneZo.TextImport
 			uint uintValue;
 			// Counts the columns that parsed successfully; a text column always counts, even when
 			// it is empty.
-			int lastColIndexFound = 0;
+			int columnsParsed = 0;
 			_element = new ElementText();
 			for(int colIndex=0; colIndex < m_columns.Length; colIndex++) 
 			{	// gehe nach und nach jede gefundene Spalte durch, dessen Überschrift als "ReservedFieldName" bekannt ist
@@ -226,7 +226,7 @@ namespace AlneZo.TextImport
 					if(ParseCode(originalValue, _element)==true)
 					{
 						// get code
-						lastColIndexFound++;
+						columnsParsed++;
 					}
 					
 					break;
@@ -238,7 +238,7 @@ namespace AlneZo.TextImport
 					if(ParseType(originalValue, _element)==true)
 					{
 						// get type
-						lastColIndexFound++;
+						columnsParsed++;
 					}
 					break;
 				}
@@ -250,7 +250,7 @@ namespace AlneZo.TextImport
 					if(uint.TryParse(originalValue, out uintValue)==false)
 						break;
 					_element.Panel= (byte)uintValue;
-					lastColIndexFound++;
+					columnsParsed++;
 					
 					break;
 				}
@@ -260,7 +260,7 @@ namespace AlneZo.TextImport
 					if(uint.TryParse(originalValue, out uintValue)==false)
 						break;
 					_element.Zone = uintValue;
-					lastColIndexFound++;
+					columnsParsed++;
 					break;
 				}
 				case Spalte.Melder:
@@ -271,7 +271,7 @@ namespace AlneZo.TextImport
 					if(uint.TryParse(originalValue, out uintValue)==false)
 						break;
 					_element.Detectror = (ushort)uintValue;
-					lastColIndexFound++;
+					columnsParsed++;
 					break;
 				}
 				case Spalte.Text:
@@ -282,7 +282,7 @@ namespace AlneZo.TextImport
 					_element.Text = _element.Text.Substring(0, Math.Min(IntelHexComm.Structures.Kdf.ELEMENT_TXTSIZE,_element.Text.Length));
 					
 				
-					lastColIndexFound++;
+					columnsParsed++;
 					break;
 				}
 				case Spalte.Text2:
@@ -297,7 +297,7 @@ namespace AlneZo.TextImport
 			
 			// A row is kept when any column parsed, unless NoEmptyTextElements is set and the
 			// combined text is empty.
-			if(lastColIndexFound > 0 
+			if(columnsParsed > 0 
 				&& ( (_options & ImportOptions.NoEmptyTextElements) == ImportOptions.NoOptions 
 				|| _element.Text.Length > 0))
 				return true;

@@ -926,10 +926,9 @@ namespace IntelHexComm.KdfInterpreter
 
                         newFieldInfo.Len = (ushort)Sylelia.Utils.size_of<TKDCynetoRegel>.Size;
 
-                        foreach (Structures.Kdf_1_0.TKDCynetoRegel tkdCynetoRegel_1_0 in 
+                        foreach (Structures.Kdf_1_0.TKDCynetoRegel pattern in 
                             KdfHelper.GetRecords<Structures.Kdf_1_0.TKDCynetoRegel>(_kdf, fieldInfo))
                         {
-                            Structures.Kdf_1_0.TKDCynetoRegel pattern = tkdCynetoRegel_1_0;
                             // Members that do not exist in the 1.0 layout are left at the values
                             // from create_struct.
                             TKDCynetoRegel newRecord = Sylelia.Utils.create_struct<TKDCynetoRegel>();
@@ -977,10 +976,9 @@ namespace IntelHexComm.KdfInterpreter
 
                         newFieldInfo.Len = (ushort)Sylelia.Utils.size_of<TKDCynetoAusnahme>.Size;
 
-                        foreach (Structures.Kdf_1_0.TKDCynetoAusnahme tkdCynetoAusnahme_1_0 in
+                        foreach (Structures.Kdf_1_0.TKDCynetoAusnahme pattern in
                             KdfHelper.GetRecords<Structures.Kdf_1_0.TKDCynetoAusnahme>(_kdf, fieldInfo))
                         {
-                            Structures.Kdf_1_0.TKDCynetoAusnahme pattern = tkdCynetoAusnahme_1_0;
                             TKDCynetoAusnahme newRecord = Sylelia.Utils.create_struct<TKDCynetoAusnahme>();
 
                             newRecord.Ident = pattern.Ident;
