@@ -276,8 +276,8 @@ namespace AlneZo.TextImport
 				}
 				case Spalte.Text:
 				{
-					// The first text column is cut to ELEMENT_TXTSIZE (40) characters; the second text column is
-					// appended afterwards with a separating space and is not cut.
+					// The first text column is cut to ELEMENT_TXTSIZE (40) characters; the second text
+					// column is appended afterwards with a separating space and is not cut.
 					_element.Text += cell;
 					_element.Text = _element.Text.Substring(0, Math.Min(IntelHexComm.Structures.Kdf.ELEMENT_TXTSIZE,_element.Text.Length));
 					

@@ -261,8 +261,8 @@ namespace IntelHexComm.KdfInterpreter
         TKDHeader BuildKdfHeader(byte[] _kdf, ref UInt32 lastKdfAddress, ref int dataFieldIndex)
         {
             TKDHeader kdfHeader = Utils.create_struct<TKDHeader>();
-            // FieldNum DATAFIELDNUM (22) is the total of the datafields written: 5 fixed blocks, 3 dummy tables
-            // and the 14 generated tables.
+            // FieldNum DATAFIELDNUM (22) is the total of the datafields written: 5 fixed blocks,
+            // 3 dummy tables and the 14 generated tables.
             kdfHeader.fixInfo.VersionX = 1;
             kdfHeader.fixInfo.VersionY = 1;
             kdfHeader.fixInfo.Ident[0] = (byte)'F';
@@ -848,7 +848,7 @@ namespace IntelHexComm.KdfInterpreter
             switch(_portConfig.StopBit)
             {
                 case StopBits.one: kdfSio.StopBits = STOPBITS_1; break;
-                // A one-and-a-half stop bit setting is written as STOPBITS_1, the same as one stop bit.
+                // A one-and-a-half stop bit setting is written as STOPBITS_1, like one stop bit.
                 case StopBits.two: kdfSio.StopBits = STOPBITS_2; break;
                 case StopBits.onePointFive:
                 default: kdfSio.StopBits = STOPBITS_1; break;
